@@ -1,0 +1,235 @@
+using callaTix.Models;
+using ZentaNorRestAPIClient;
+using ZentaNorRestAPIClient.Models;
+using Serilog;
+using Serilog.Events;
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Timers;
+
+namespace callaTix
+{
+    public static class DLPManager 
+    {
+        private static System.Timers.Timer _timer;
+        private static LocalDocumentList _localDocumentList;
+        private static API _api;
+
+        private static bool _timerIsRunning;
+        private static ConcurrentDictionary<string, LocalDocument> _trackingList { get; set; }
+       
+        public static DeleteDLPDocument RemoveDLPDocument { get; set;}
+        public delegate bool DeleteDLPDocument(LocalDocument doc, LocalDocumentList localDocumentList);
+
+        public static void InitDLPManager(DeleteDLPDocument delegateMethod)
+        {
+            if (RemoveDLPDocument == null) {
+                RemoveDLPDocument = delegateMethod;
+            };
+
+            if (_trackingList == null) { 
+                _trackingList = new ConcurrentDictionary<string, LocalDocument>();
+            };
+          
+            if (_timer == null) {
+                _timer = new System.Timers.Timer();
+                _timer.Interval = 5000; //5 seconds
+                _timer.Elapsed += AnalyzeDocumentsState;
+                _timer.Enabled = true;
+                _timerIsRunning = true;
+            };
+        }
+
+        public static void StarTrackingChangesIfNeeded(LocalDocument doc, LocalDocumentList localDocList, API api) {
+            
+            Task task = new Task(() =>{ 
+                CheckDLPRules(doc, localDocList, api); 
+            }); 
+            task.Start();
+        }
+
+        private static void CheckDLPRules(LocalDocument doc, LocalDocumentList localDocList, API api)
+        {
+            string docEnvId = doc.Info.DocId;
+            string repId = doc.Info.Locations?.Repositories?.FirstOrDefault()?.Guid;
+
+            if (string.IsNullOrEmpty(docEnvId))
+            {
+                return;
+            }
+
+            if (string.IsNullOrEmpty(repId))
+            {
+                Log.Debug("DLP Manager found missed repository ID, will make a call to get it");
+                ICollection<string> optionalAttrList = new List<string>();
+                optionalAttrList = optionalAttrList.Concat(OptionNames
+                    .ToNames(OptionalAttributes.StandardAttributes | OptionalAttributes.StatusAttributes | OptionalAttributes.Versions | OptionalAttributes.Locations)).ToList();
+                var locations = api.document.GetDocumentInfo(string.Format("{0}|{1}", doc.Info.DocId, doc.Info.DocNum), optionalAttrList).Result.Locations;
+                repId = locations?.Repositories?.FirstOrDefault()?.Guid;
+            }
+
+            try
+            {
+                DLPResponse DLPdownload = api.dlp.CheckDLPRule(docEnvId, repId, "06b5b170-603d-41d1-8f44-f785731ed0b7").Result;
+                DLPResponse ContentEchoDLP = api.dlp.CheckDLPRule(docEnvId, repId, "e8fe4bef-6408-4048-a108-b2ffd7464908").Result;
+
+                bool downloadAllowed = DLPdownload.RulePermitted;
+                bool contentEchoAllowed = ContentEchoDLP.RulePermitted;
+
+                if (!downloadAllowed || !contentEchoAllowed)
+                {
+                    Log.Debug("{document} DLPManager detected as dlp download or dlp echoing prohibited and start tricking it", doc.Location);
+                    StartTrackingDocumentState(doc, localDocList, api);
+                    
+                    doc.DLPProhibited = true;
+                    LocalDocumentList.Save();
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Error("DLPManager failed to check rules, exeption:" + ex.ToString());
+            }
+                    
+
+        }
+
+   
+        private static void StartTrackingDocumentState(LocalDocument doc, LocalDocumentList localDocList, API api) 
+        {
+            _api = api;
+            _localDocumentList = localDocList;
+
+            var key = LocalDocumentList.CreateDocumentKey(doc.EnvId, doc.DocNum, doc.Version);
+            LocalDocument existedDoc;
+
+            if (_trackingList.TryGetValue(key, out existedDoc))
+            {
+                Log.Error("Document is already tracking by DLPManager");
+                return;
+            }
+
+            //add doc after delay, need some time for remove thread to set unssaved changes
+            Log.Debug("Adding document before delay - key:", key);
+            Task.Run(() =>
+            {
+                Thread.Sleep(2000);
+
+                Log.Debug("Adding document now - key:", key);
+                _trackingList.TryAdd(key, doc);
+
+                if (!_timerIsRunning){
+                    Log.Debug("DLPManager started timer");
+                    _timer.Start();
+                }
+            });   
+        }
+
+        private static async Task<bool> HandleUnsavedChanges(LocalDocument doc, API api) 
+        {
+            var cts = doc.Info.Status?.ContentServerSupported ?? false;
+            var environmentNeedsQuotes = false;
+            var ver = doc.Version;
+            var doc_ = doc.EnvId;
+            
+            using (FileStream stream = new FileStream(doc.Location, FileMode.Open, FileAccess.Read))
+            {
+                try
+                {
+                    var newVersion = api.document.PutDocument(stream, doc_, ver, environmentNeedsQuotes, null, cts);
+                    await Task.WhenAll(newVersion);
+                    Log.Debug("DLPManager uploaded unsaved changes to the web");               
+                }
+                catch (Exception er)
+                {
+                    Log.Debug("DLPManager failed to upload changes before deleting in document: {document}", doc.Location);
+                    Log.Debug(er.ToString());
+                    return false;
+                }         
+            }
+            return true;
+
+        }
+
+        private static void AnalyzeDocumentsState(Object source, ElapsedEventArgs e) 
+        {
+            if (_trackingList.Count == 0) {
+                _timer.Stop();
+                _timerIsRunning = false;
+                Log.Debug("DLPManager stoped timer, there is no documents to track");
+                return;
+            }
+
+            var trackingListCopy = new ConcurrentDictionary<string, LocalDocument>();
+
+            foreach (KeyValuePair<string, LocalDocument> item in _trackingList)
+            {
+                trackingListCopy.TryAdd(item.Key, item.Value);
+            }
+
+            foreach (KeyValuePair<string, LocalDocument> item in trackingListCopy)
+            {
+                LocalDocument doc = item.Value;
+                var isOpen = DocumentFunctions.FileIsOpen(doc.Location);
+
+                if (!isOpen){
+                    
+                    HandleClosedDocument(doc, _api, _localDocumentList);
+                }
+            }
+        }
+
+        private async static void HandleClosedDocument(LocalDocument document, API api, LocalDocumentList localDocList)
+        {   
+            Log.Debug("DLPManager successfully detected document close {document} ", document.Location);
+
+            if (!File.Exists(document.Location) || document.DLPProhibited == false)
+            {
+                Log.Debug("DLPManager started delete wrong file, timer will be disposed");
+                return;
+            }
+
+            var isSuccessUpload = true;
+            //1 - make upload unsaved changes before delete file from echo folder, we need it to not lose changes if we proceed to make echo
+            if (DocumentFunctions.NeedsUpload(document))
+            {
+                Log.Debug("DLPManager found unsaved changes to upload in document: {document} ", document.Location);
+                isSuccessUpload = await HandleUnsavedChanges(document, api);
+            }
+
+            if (!isSuccessUpload)
+            {
+                Log.Debug("DLPManager failed to upload changes and skiped delete of DLP file: {document} ", document.Location);
+                return;
+            }
+
+            if (!document.ReadOnly)
+            {
+                try
+                {
+                    //2 - check in first
+                    await api.document.CheckInDocument(document.EnvId);
+                    Log.Debug("DLPManager checked in document before deleting from echo folder");
+                }
+
+                catch (Exception er)
+                {
+                    Log.Debug("DLPManager failed to checkin in document before deleting from echo folder");
+                    Log.Debug(er.ToString());
+                    
+                }
+            }
+            
+            //3- delete document from echo folder
+            RemoveDLPDocument(document, localDocList);
+            var key = LocalDocumentList.CreateDocumentKey(document.EnvId, document.DocNum, document.Version);
+            LocalDocument tempDoc;
+            _trackingList.TryRemove(key, out tempDoc);
+      
+        }
+    }
+}

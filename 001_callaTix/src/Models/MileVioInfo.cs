@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace callaTix.Models
+{
+    public class MileVioInfo
+    {
+        [JsonProperty]
+        public string mileVioVersion { get; set; }
+    }
+}
