@@ -1,13 +1,13 @@
 namespace callaTix
 {
   using Nancy;
-  using Nancy.Extensions;
   using Nancy.IO;
   using callaTix.Models;
   using Newtonsoft.Json.Linq;
   using Serilog;
   using System;
   using System.IO;
+  using System.Linq;
   using System.Threading.Tasks;
 
   public sealed partial class DocumentModule : NancyModule
@@ -113,6 +113,22 @@ namespace callaTix
         Log.Error(ex, doc.Info.Attributes.Name + " was not deleted.");
         throw;
       }
+    }
+
+    /// <summary>
+    /// Drops the document's entry from the local list and saves the list; false when it was not
+    /// in the list.
+    /// </summary>
+    private bool DeleteDocumentFromLocalList(LocalDocumentList LocalDocListObject, LocalDocument doc, string docEnv, dynamic args)
+    {
+      var removed = false;
+      foreach (var entry in LocalDocListObject.Documents.Where(entry => entry.Value == doc).ToList())
+      {
+        removed |= LocalDocListObject.Documents.TryRemove(entry.Key, out _);
+      }
+
+      LocalDocumentList.Save();
+      return removed;
     }
   }
 }

@@ -4,7 +4,6 @@ namespace callaTix
 	using System.Diagnostics;
 	using System.IO;
 	using Nancy;
-	using Nancy.Extensions;
 	using callaTix.Models;
 	using ZentaNorRestAPIClient;
 	using Newtonsoft.Json;

@@ -266,5 +266,25 @@ namespace callaTix
 
             return new { success = false };
         }
+
+        /// <summary>
+        /// The file at <paramref name="location"/> becomes the local copy of the named document and
+        /// is entered in the local list under the document's key.
+        /// </summary>
+        private async Task<LocalDocument> NewDocumentAssociation(LocalDocument localDoc, string location, string doc, int num, int ver)
+        {
+            var names = OptionNames.ToNames(OptionalAttributes.StandardAttributes | OptionalAttributes.StatusAttributes
+                                            | OptionalAttributes.Versions | OptionalAttributes.Locations);
+            localDoc = new LocalDocument
+            {
+                Info = await Api.document.GetDocumentInfo($"{doc}|{num}", names),
+                Version = ver,
+                Location = location
+            };
+
+            LocalDocList.Documents[LocalDocumentList.CreateDocumentKey(doc, num, ver)] = localDoc;
+            LocalDocumentList.Save();
+            return localDoc;
+        }
     }
 }

@@ -31,6 +31,13 @@ namespace callaTix
         public Schema ApiHostSchema => (Schema)Context.Items["Api-Host-Schema"];
         public LocalDocumentList LocalDocList => Context.Items["LocalDocumentList"] as LocalDocumentList;
         #endregion
+        public DocumentModule()
+        {
+            Get("/document/{doc}/{num}/{ver}/size", args => Size(args));
+            Delete("/document/{doc}/{num?}/{ver?}/{attachmentId?}", args => Delete(args));
+            Post("/document/open", args => Open(args));
+            Post("/document/upload", args => Upload(args));
+        }
         #region Fields
         private API mApi = null;
         internal API Api
@@ -46,7 +53,7 @@ namespace callaTix
                         ApiHostSchema);
                     // The login hook is wired after construction, so it only covers calls made
                     // through this instance.
-                    ShowLoginForm = tryObtainToken => Delegates.ShowLoginForm(tryObtainToken);
+                    mApi.ShowLoginForm = tryObtainToken => Delegates.ShowLoginForm(tryObtainToken);
                 }
                 return mApi;
             }

@@ -1,6 +1,5 @@
 namespace callaTix.Helpers
 {
-    using global::Helpers;
     using Sentry;
     using System;
     using System.Collections.Generic;

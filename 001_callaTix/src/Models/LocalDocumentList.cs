@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using ZentaNorRestAPIClient.Exceptions;
 using Serilog;
 using System;
 using System.Collections.Concurrent;

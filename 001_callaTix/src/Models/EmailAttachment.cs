@@ -1,0 +1,9 @@
+namespace callaTix.Models
+{
+    /// <summary>
+    /// A document handed to the Email delegate.
+    /// </summary>
+    public class EmailAttachment
+    {
+    }
+}
