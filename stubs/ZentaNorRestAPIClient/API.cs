@@ -71,8 +71,9 @@ namespace ZentaNorRestAPIClient
             request.Method = method;
             request.UserAgent = "mileVio/" + version;
             request.Headers[HttpRequestHeader.Authorization] = "Bearer " + accessToken;
-            if (body != null)
+            if (body != null || method != "GET")
             {
+                body = body ?? new byte[0];
                 request.ContentType = contentType;
                 using (var stream = await request.GetRequestStreamAsync())
                 {
