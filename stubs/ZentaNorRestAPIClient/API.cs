@@ -50,6 +50,7 @@ namespace ZentaNorRestAPIClient
             }
             catch (WebException ex) when ((ex.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.Unauthorized && ShowLoginForm != null)
             {
+                ex.Response.Dispose();
                 var token = ShowLoginForm(true);
                 if (string.IsNullOrEmpty(token))
                 {

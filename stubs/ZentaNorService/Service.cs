@@ -101,6 +101,7 @@ namespace ZentaNorService
             }
 
             response.ContentType = reply.ContentType;
+            response.ContentLength64 = reply.Body.Length;
             response.OutputStream.Write(reply.Body, 0, reply.Body.Length);
             response.Close();
         }
@@ -126,7 +127,8 @@ namespace ZentaNorService
             switch (request.HttpMethod + " " + path)
             {
                 case "POST v2/OAuth":
-                    data.Tokens.RemoveAll(t => t.Value == ReadForm(request)["token"]);
+                    var token = ReadForm(request)["token"];
+                    data.Tokens.RemoveAll(t => t.Value == token);
                     return Json(200, new { });
                 case "GET v1/User":
                     var id = segments.Length > 3 ? segments[2] : user.Id;

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using Newtonsoft.Json;
 using ZentaNorService;
 
@@ -31,6 +32,10 @@ namespace ZentaNor.Tests
 
         private static string Start()
         {
+            // The service shares the thread pool with the library's blocking calls, and the tests
+            // leave their answers to the collector.
+            System.Threading.ThreadPool.SetMinThreads(64, 64);
+            ServicePointManager.DefaultConnectionLimit = 100;
             var folder = NewFolder();
             var data = JsonConvert.DeserializeObject<Data>(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample-data.json")));
             // Documents ZN:!.3001 to ZN:!.3020, each with version 1; the DLP rule forbids 3020's download.

@@ -2,7 +2,6 @@ using System;
 using System.Reactive.Subjects;
 using System.Web;
 using ZentaNor.Authorization.PKCE.Models.PkceRequestModels;
-using ZentaNor.Login.Contracts.Consts;
 using ZentaNor.Login.Contracts.Exceptions;
 using ZentaNor.Login.Contracts.Interfaces;
 using ZentaNor.Login.Contracts.Models;

@@ -30,5 +30,14 @@ namespace ZentaNor.Login.Infrastructure.Extensions
 
             source.Subscribe(WrappedOnNext, WrappedOnError);
         }
+
+        /// <summary>
+        /// Subscribes with an action whose exceptions are logged, so that they don't end the
+        /// subscription; an error of the source is logged.
+        /// </summary>
+        public static IDisposable SubscribeSafe<T>(this IObservable<T> source, Action<T> onNext, IExceptionLogger exceptionLogger)
+        {
+            return source.Subscribe(value => exceptionLogger.Process(() => onNext(value)), exceptionLogger.Log);
+        }
     }
 }
