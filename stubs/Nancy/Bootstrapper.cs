@@ -69,7 +69,10 @@ namespace Nancy
             ConfigureApplicationContainer(Container);
             applicationPipelines = new Pipelines();
 
-            var types = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).SelectMany(LoadableTypes)
+            // Only assemblies that use Nancy can hold startups and modules.
+            var nancy = typeof(NancyModule).Assembly.GetName().Name;
+            var types = AppDomain.CurrentDomain.GetAssemblies()
+                .Where(a => !a.IsDynamic && a.GetReferencedAssemblies().Any(r => r.Name == nancy)).SelectMany(LoadableTypes)
                 .Where(t => t.IsClass && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null).ToList();
             foreach (var startup in types.Where(typeof(IApplicationStartup).IsAssignableFrom))
             {

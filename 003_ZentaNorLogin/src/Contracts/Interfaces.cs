@@ -84,6 +84,18 @@ namespace ZentaNor.Login.Contracts.Interfaces
         void SaveCurrentUserData(NdUserInfo userInfo);
     }
 
+    public interface IWaiter
+    {
+        /// <summary>Keeps the calling thread's windows working until the condition holds or the wait is released.</summary>
+        void ForOpenedWindowResult(Func<bool> condition);
+    }
+
+    public interface IReleaseWaiterHelper
+    {
+        /// <summary>Ends the current waits of the IWaiter.</summary>
+        void ReleaseWaiter();
+    }
+
     public interface IAppDisplayVersionProvider
     {
         string GetAppDisplayVersion();

@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+using System.Windows.Media;
+
+namespace System.Windows.Interactivity
+{
+    /// <summary>The one helper of the Blend SDK's System.Windows.Interactivity that 004 uses.</summary>
+    public static class DependencyObjectHelper
+    {
+        /// <summary>The object itself, then its parents up to the root of the visual tree.</summary>
+        public static IEnumerable<DependencyObject> GetSelfAndAncestors(this DependencyObject dependencyObject)
+        {
+            for (var current = dependencyObject; current != null; current = VisualTreeHelper.GetParent(current))
+            {
+                yield return current;
+            }
+        }
+    }
+}
