@@ -73,7 +73,7 @@ namespace Nancy
             var nancy = typeof(NancyModule).Assembly.GetName().Name;
             var types = AppDomain.CurrentDomain.GetAssemblies()
                 .Where(a => !a.IsDynamic && a.GetReferencedAssemblies().Any(r => r.Name == nancy)).SelectMany(LoadableTypes)
-                .Where(t => t.IsClass && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null).ToList();
+                .Where(Creatable).ToList();
             foreach (var startup in types.Where(typeof(IApplicationStartup).IsAssignableFrom))
             {
                 ((IApplicationStartup)Activator.CreateInstance(startup)).Initialize(applicationPipelines);
@@ -176,6 +176,23 @@ namespace Nancy
             }
 
             return form;
+        }
+
+        /// <summary>A class that can be made without arguments; one whose dependencies can't load is passed over.</summary>
+        private static bool Creatable(Type type)
+        {
+            try
+            {
+                return type.IsClass && !type.IsAbstract && type.GetConstructor(Type.EmptyTypes) != null;
+            }
+            catch (TypeLoadException)
+            {
+                return false;
+            }
+            catch (System.IO.FileNotFoundException)
+            {
+                return false;
+            }
         }
 
         private static IEnumerable<Type> LoadableTypes(Assembly assembly)

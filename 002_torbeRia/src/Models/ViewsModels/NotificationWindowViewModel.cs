@@ -18,7 +18,6 @@ using ZentaNor.Login.Presentation.Infrastructure;
 using ZentaNor.Login.Presentation.Infrastructure.TimeOut.Extentions;
 using ZentaNor.Login.Presentation.ViewModels;
 using ReactiveUI;
-using ZentaNorClientCOM;
 using ZentaNor.Login.Infrastructure.Extensions;
 using torbeRia.Properties;
 using torbeRia.Views;

@@ -10,7 +10,6 @@ using callaTix;
 using torbeRia.BusinessLogic.Services;
 using torbeRia.Properties;
 using ZentaNor.Login.Contracts.Interfaces;
-using ZentaNor.Login.Contracts.Infrastructure.Tracing;
 using ZentaNor.Login.Contracts.Models.Messages;
 using ZentaNor.Login.Contracts.Models.Rest;
 using ZentaNor.Login.Presentation.Infrastructure;
@@ -19,7 +18,6 @@ using Process = System.Diagnostics.Process;
 using Application = System.Windows.Application;
 using ReactiveUI;
 using System.Reflection;
-using ZentaNorClientCOM;
 using System.Diagnostics;
 
 namespace torbeRia.Models.ViewsModels

@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace torbeRia.Views
+{
+    public partial class MileVioMessageBoxWindow : Window
+    {
+        public MileVioMessageBoxWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}

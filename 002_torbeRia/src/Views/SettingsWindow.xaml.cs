@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace torbeRia.Views
+{
+    public partial class SettingsWindow : Window
+    {
+        public SettingsWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}
