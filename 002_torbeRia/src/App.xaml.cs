@@ -96,7 +96,6 @@ namespace torbeRia
             container.RegisterInstance<IHostSettings>(settings);
             container.RegisterInstance<ILoginSettings>(settings);
             container.RegisterInstance<IProxySettings>(settings);
-            container.RegisterInstance<IBaseSettings>(settings);
             container.RegisterInstance<IHostSettingsProvider>(new HostSettingsProvider(settings, settings, settings.Hosts, settings.RenviDexHosts));
             container.RegisterInstance<IContainer>(new AppContainer(container));
             container.RegisterInstance<IMileVioStorageProvider>(new MileVioStorageProvider(storageFolder));

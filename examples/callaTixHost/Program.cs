@@ -2,6 +2,7 @@
 // calls and starts the self-host with 001's Bootstrapper on localhost.
 // Usage: callaTixHost PORT REST_HOST STORAGE_FOLDER ACCESS_TOKEN
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using Nancy.Hosting.Self;
 using Serilog.Core;
@@ -20,7 +21,9 @@ namespace callaTix.Example
             Delegates.ShowLoginForm = tryObtainToken => null;
             Delegates.ShowErrorMessage = Console.Error.WriteLine;
             Delegates.ShowSingleErrorMessage = Console.Error.WriteLine;
-            Delegates.GetCreatedTime = File.GetCreationTimeUtc;
+            // Mono on Linux has no creation time: the write time when the host first saw the file stands in.
+            var created = new ConcurrentDictionary<string, DateTime>();
+            Delegates.GetCreatedTime = path => created.GetOrAdd(path, File.GetLastWriteTimeUtc);
             Delegates.IsOpen = IsOpen;
 
             using (var host = new NancyHost(new Bootstrapper(), new Uri($"http://localhost:{args[0]}/")))
