@@ -142,8 +142,10 @@ namespace ZentaNor.Login.Infrastructure.Request
             this.content = content;
         }
 
+        /// <summary>The client is used for this request only, and disposed.</summary>
         public OperationResult<T> Execute(HttpClient client)
         {
+            using (client)
             using (var response = client.SendAsync(new HttpRequestMessage(method, relativeUri) { Content = content }).GetAwaiter().GetResult())
             {
                 var body = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
