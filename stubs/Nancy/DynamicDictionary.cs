@@ -17,8 +17,6 @@ namespace Nancy
             set => values[name] = value == null || value is DynamicDictionaryValue ? (object)value : new DynamicDictionaryValue(value);
         }
 
-        public IEnumerable<string> Keys => values.Keys;
-
         public override bool TryGetMember(GetMemberBinder binder, out object result)
         {
             result = this[binder.Name];
@@ -47,8 +45,5 @@ namespace Nancy
 
         public static implicit operator int(DynamicDictionaryValue value) =>
             value.Value is string text ? int.Parse(text, CultureInfo.InvariantCulture) : Convert.ToInt32(value.Value, CultureInfo.InvariantCulture);
-
-        public static implicit operator bool(DynamicDictionaryValue value) =>
-            value.Value is string text ? bool.Parse(text) : Convert.ToBoolean(value.Value, CultureInfo.InvariantCulture);
     }
 }

@@ -1,7 +1,6 @@
 // Small working replacement for Nancy (not served by any registry): the request, response and
 // context types that 001's module and middleware use.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -45,7 +44,7 @@ namespace Nancy
         public dynamic Form { get; set; } = new DynamicDictionary();
     }
 
-    public class RequestHeaders : IEnumerable<KeyValuePair<string, IEnumerable<string>>>
+    public class RequestHeaders
     {
         private readonly IDictionary<string, IEnumerable<string>> headers;
 
@@ -61,33 +60,21 @@ namespace Nancy
         public IEnumerable<string> this[string name] =>
             headers.Where(h => string.Equals(h.Key, name, StringComparison.OrdinalIgnoreCase))
                 .SelectMany(h => h.Value).ToList();
-
-        public IEnumerator<KeyValuePair<string, IEnumerable<string>>> GetEnumerator() => headers.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class Url
     {
-        public Url()
-        {
-        }
-
         public Url(string url)
         {
             var uri = new Uri(url);
             Scheme = uri.Scheme;
             HostName = uri.Host;
-            Port = uri.Port;
             Path = uri.AbsolutePath;
-            Query = uri.Query;
         }
 
         public string Scheme { get; set; }
         public string HostName { get; set; }
-        public int? Port { get; set; }
         public string Path { get; set; }
-        public string Query { get; set; }
         public bool IsSecure => string.Equals(Scheme, "https", StringComparison.OrdinalIgnoreCase);
     }
 
