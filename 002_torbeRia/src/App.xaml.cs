@@ -143,8 +143,10 @@ namespace torbeRia
             Delegates.GetStoredAccessToken = () => oAuthUtilities.GetActualTokens().AccessToken;
             Delegates.GetCurrentHost = () => hostSettingsProvider.GetCurrentSettings().Name;
             Delegates.MileVioVersionInfo = () => typeof(App).Assembly.GetName().Version.ToString();
+            // The local service's re-login is not forced: while the user's "don't ask" window runs, it only
+            // reports who is signed in.
             Delegates.ShowLoginForm = tryObtainToken =>
-                container.GetInstance<NotificationWindowViewModel>().LoginSync(tryObtainToken) ? oAuthUtilities.GetActualTokens().AccessToken : null;
+                container.GetInstance<NotificationWindowViewModel>().LoginSync(false) ? oAuthUtilities.GetActualTokens().AccessToken : null;
             Delegates.ShowErrorMessage = message =>
                 dialogFactory.ShowMessageBox(message, torbeRia.Properties.Resources.ErrorMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Error);
             Delegates.ShowSingleErrorMessage = message =>
