@@ -182,7 +182,7 @@ namespace torbeRia
         {
             try
             {
-                using (File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                using (File.Open(path, FileMode.Open, FileAccess.Read, FileShare.None))
                 {
                     return false;
                 }

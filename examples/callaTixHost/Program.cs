@@ -42,7 +42,7 @@ namespace callaTix.Example
         {
             try
             {
-                using (File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                using (File.Open(path, FileMode.Open, FileAccess.Read, FileShare.None))
                 {
                     return false;
                 }

@@ -95,7 +95,7 @@ namespace Nancy
         /// <summary>
         /// Before-request items may answer first; otherwise the first module route that matches the
         /// method and the decoded path answers. An exception, also one from an awaited handler, goes
-        /// to the error pipeline as it was thrown.
+        /// to the error pipeline as it was thrown; where that pipeline gives no answer, or throws, 500 answers.
         /// </summary>
         public async Task<Response> HandleRequest(NancyContext context)
         {
@@ -112,8 +112,17 @@ namespace Nancy
             }
             catch (Exception ex)
             {
-                context.Response = pipelines.OnError.Invoke(context, ex)
-                    ?? new Response { StatusCode = HttpStatusCode.InternalServerError };
+                Response answer = null;
+                try
+                {
+                    answer = pipelines.OnError.Invoke(context, ex);
+                }
+                catch (Exception)
+                {
+                    // An error pipeline that throws too leaves the request to the 500 below.
+                }
+
+                context.Response = answer ?? new Response { StatusCode = HttpStatusCode.InternalServerError };
             }
 
             return context.Response;

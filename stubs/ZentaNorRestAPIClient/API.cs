@@ -50,13 +50,13 @@ namespace ZentaNorRestAPIClient
             }
             catch (WebException ex) when ((ex.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.Unauthorized && ShowLoginForm != null)
             {
-                ex.Response.Dispose();
                 var token = ShowLoginForm(true);
                 if (string.IsNullOrEmpty(token))
                 {
                     throw;
                 }
 
+                ex.Response.Dispose();
                 accessToken = token;
                 return await SendOnce(method, path, body, contentType);
             }

@@ -4,8 +4,9 @@
 set -euo pipefail
 port=${1:?port}
 dir=$(mktemp -d)
+# Each port's certificate has a subject of its own: Mono's trust store files certificates by subject.
 openssl req -x509 -newkey rsa:2048 -nodes -keyout "$dir/key.pem" -out "$dir/cert.pem" -days 30 \
-  -subj /CN=localhost -addext subjectAltName=DNS:localhost 2>/dev/null
+  -subj "/CN=localhost/OU=$port" -addext subjectAltName=DNS:localhost 2>/dev/null
 mkdir -p ~/.config/.mono/httplistener
 openssl x509 -in "$dir/cert.pem" -outform DER -out ~/.config/.mono/httplistener/"$port".cer
 openssl rsa -in "$dir/key.pem" -outform PVK -pvk-none -out ~/.config/.mono/httplistener/"$port".pvk 2>/dev/null

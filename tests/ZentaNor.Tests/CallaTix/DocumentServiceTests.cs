@@ -231,6 +231,46 @@ namespace ZentaNor.Tests.CallaTix
         }
 
         [Fact]
+        public async Task Upload_WithARefusedTokenAndNoNewOne_AnswersUnauthorizedWithTheServiceBody()
+        {
+            var location = Path.Combine(StandIn.NewFolder(), "refused.txt");
+            File.WriteAllText(location, "refused");
+            host.AccessToken = () => "stale";
+            HttpResponseMessage response;
+            try
+            {
+                response = await host.Post("document/upload", "doc", "ZN:!.3016", "num", "1", "ver", "1", "location", location);
+            }
+            finally
+            {
+                host.AccessToken = () => StandIn.AccessToken;
+            }
+
+            Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+            Assert.Equal("Invalid access token", (string)(await Json(response))["response"]["message"]);
+        }
+
+        [Fact]
+        public async Task Upload_WhileTheServiceCantBeReached_AnswersInternalServerError()
+        {
+            var location = Path.Combine(StandIn.NewFolder(), "unreached.txt");
+            File.WriteAllText(location, "unreached");
+            var restHost = Delegates.GetCurrentHost;
+            Delegates.GetCurrentHost = () => "localhost:1";
+            HttpResponseMessage response;
+            try
+            {
+                response = await host.Post("document/upload", "doc", "ZN:!.3017", "num", "1", "ver", "1", "location", location);
+            }
+            finally
+            {
+                Delegates.GetCurrentHost = restHost;
+            }
+
+            Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+        }
+
+        [Fact]
         public async Task Upload_OfAnUnknownDocument_AnswersTheServiceStatusWithItsBody()
         {
             var location = Path.Combine(StandIn.NewFolder(), "orphan.txt");
