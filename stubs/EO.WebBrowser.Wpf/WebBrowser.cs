@@ -1,6 +1,7 @@
 // Plain stand-in for the EO.WebBrowser engine (a browser engine that can't be had here): the types and
 // members that 004's LoginWebControl and WebBrowserHelper use, enough to compile and run the code
-// around them. It renders nothing and loads nothing: LoadUrl only records the address.
+// around them. It renders nothing and loads nothing: LoadUrl raises BeforeNavigate, and unless that
+// cancels, records the address and raises UrlChanged.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-using System.IO;
 using Microsoft.EntityFrameworkCore;
 using torbeRia.BusinessLogic.Infrastructure.Interfaces;
 using torbeRia.Models;
@@ -20,22 +19,5 @@ namespace torbeRia.BusinessLogic.Infrastructure
 
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder) =>
             optionsBuilder.UseSqlite("Data Source=" + databasePath);
-    }
-
-    public class MileVioStorageProvider : IMileVioStorageProvider
-    {
-        private readonly string databasePath;
-
-        public MileVioStorageProvider(string storageFolder)
-        {
-            databasePath = Path.Combine(storageFolder, "mileVio.db");
-            SQLitePCL.Batteries_V2.Init();
-            using (var storage = new MileVioStorage(databasePath))
-            {
-                storage.Database.EnsureCreated();
-            }
-        }
-
-        public IMileVioStorage GetMileVioStorage() => new MileVioStorage(databasePath);
     }
 }

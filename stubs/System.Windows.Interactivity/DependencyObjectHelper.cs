@@ -1,3 +1,5 @@
+// Replacement for the one helper of the Blend SDK's System.Windows.Interactivity (not served by any
+// registry) that 004's LoginWebControl uses; compiled into 004.
 using System.Collections.Generic;
 using System.Windows.Media;
 

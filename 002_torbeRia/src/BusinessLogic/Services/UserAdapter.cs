@@ -1,6 +1,4 @@
-using System;
 using torbeRia.BusinessLogic.Infrastructure.Interfaces;
-using torbeRia.Properties;
 using ZentaNor.Login.Contracts.Enums;
 using ZentaNor.Login.Contracts.Interfaces;
 using ZentaNor.Login.Contracts.Models;
@@ -46,35 +44,5 @@ namespace torbeRia.BusinessLogic.Services
                 protectedSaver.SaveUserInfo(userInfo);
             }
         }
-    }
-
-    public class AuthenticationAdapter : IAuthenticationAdapter
-    {
-        private readonly IOAuthUtilities oAuthUtilities;
-        private readonly IAuthenticationStorageAdapter authenticationStorageAdapter;
-        private readonly IExceptionLogger exceptionLogger;
-
-        public AuthenticationAdapter(IOAuthUtilities oAuthUtilities, IAuthenticationStorageAdapter authenticationStorageAdapter, IExceptionLogger exceptionLogger)
-        {
-            this.oAuthUtilities = oAuthUtilities;
-            this.authenticationStorageAdapter = authenticationStorageAdapter;
-            this.exceptionLogger = exceptionLogger;
-        }
-
-        /// <summary>The refresh token goes first, while the access token still authenticates the call.</summary>
-        public void TryRevokeAccessAndRefreshToken(string clientId, string clientSecret, string host)
-        {
-            exceptionLogger.Process(() =>
-            {
-                var accessToken = authenticationStorageAdapter.GetAccessToken();
-                oAuthUtilities.RevokeToken(accessToken, authenticationStorageAdapter.GetRefreshToken(), true, host);
-                oAuthUtilities.RevokeToken(accessToken, accessToken, false, host);
-            });
-        }
-    }
-
-    public class AppDisplayVersionProvider : IAppDisplayVersionProvider
-    {
-        public string GetAppDisplayVersion() => $"{Resources.VersionWording} {typeof(AppDisplayVersionProvider).Assembly.GetName().Version}";
     }
 }

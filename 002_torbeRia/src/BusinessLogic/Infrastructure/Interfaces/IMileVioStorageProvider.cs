@@ -1,0 +1,7 @@
+namespace torbeRia.BusinessLogic.Infrastructure.Interfaces
+{
+    public interface IMileVioStorageProvider
+    {
+        IMileVioStorage GetMileVioStorage();
+    }
+}

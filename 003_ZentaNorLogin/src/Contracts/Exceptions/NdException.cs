@@ -1,0 +1,11 @@
+using System;
+
+namespace ZentaNor.Login.Contracts.Exceptions
+{
+    public class NdException : Exception
+    {
+        public NdException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ZentaNor.Login.Contracts.Interfaces.ContentFormatters
+{
+    public interface IContentFormattersFactory
+    {
+        T GetSpecific<T>() where T : IContentFormatter;
+    }
+}

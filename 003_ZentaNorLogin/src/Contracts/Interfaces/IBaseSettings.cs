@@ -1,0 +1,8 @@
+namespace ZentaNor.Login.Contracts.Interfaces
+{
+    public interface IBaseSettings
+    {
+        object FakeProperty { get; }
+        void Reload();
+    }
+}

@@ -1,0 +1,6 @@
+namespace ZentaNor.Login.Contracts.Models.Rest
+{
+    public class NdRevokeTokenResponse
+    {
+    }
+}
