@@ -21,6 +21,7 @@ namespace callaTix
         private static API _api;
 
         private static bool _timerIsRunning;
+        private static readonly object _timerLock = new object();
         private static ConcurrentDictionary<string, LocalDocument> _trackingList { get; set; }
        
         public static DeleteDLPDocument RemoveDLPDocument { get; set;}
@@ -63,18 +64,18 @@ namespace callaTix
                 return;
             }
 
-            if (string.IsNullOrEmpty(repId))
-            {
-                Log.Debug("DLP Manager found missed repository ID, will make a call to get it");
-                ICollection<string> optionalAttrList = new List<string>();
-                optionalAttrList = optionalAttrList.Concat(OptionNames
-                    .ToNames(OptionalAttributes.StandardAttributes | OptionalAttributes.StatusAttributes | OptionalAttributes.Versions | OptionalAttributes.Locations)).ToList();
-                var locations = api.document.GetDocumentInfo(string.Format("{0}|{1}", doc.Info.DocId, doc.Info.DocNum), optionalAttrList).Result.Locations;
-                repId = locations?.Repositories?.FirstOrDefault()?.Guid;
-            }
-
             try
             {
+                if (string.IsNullOrEmpty(repId))
+                {
+                    Log.Debug("DLP Manager found missed repository ID, will make a call to get it");
+                    ICollection<string> optionalAttrList = new List<string>();
+                    optionalAttrList = optionalAttrList.Concat(OptionNames
+                        .ToNames(OptionalAttributes.StandardAttributes | OptionalAttributes.StatusAttributes | OptionalAttributes.Versions | OptionalAttributes.Locations)).ToList();
+                    var locations = api.document.GetDocumentInfo(string.Format("{0}|{1}", doc.Info.DocId, doc.Info.DocNum), optionalAttrList).Result.Locations;
+                    repId = locations?.Repositories?.FirstOrDefault()?.Guid;
+                }
+
                 DLPResponse DLPdownload = api.dlp.CheckDLPRule(docEnvId, repId, "06b5b170-603d-41d1-8f44-f785731ed0b7").Result;
                 DLPResponse ContentEchoDLP = api.dlp.CheckDLPRule(docEnvId, repId, "e8fe4bef-6408-4048-a108-b2ffd7464908").Result;
 
@@ -120,11 +121,16 @@ namespace callaTix
                 Thread.Sleep(2000);
 
                 Log.Debug("Adding document now - key:", key);
-                _trackingList.TryAdd(key, doc);
+                // Under the lock a tick can't stop the timer between the add and the check.
+                lock (_timerLock)
+                {
+                    _trackingList.TryAdd(key, doc);
 
-                if (!_timerIsRunning){
-                    Log.Debug("DLPManager started timer");
-                    _timer.Start();
+                    if (!_timerIsRunning){
+                        Log.Debug("DLPManager started timer");
+                        _timer.Start();
+                        _timerIsRunning = true;
+                    }
                 }
             });   
         }
@@ -136,20 +142,21 @@ namespace callaTix
             var ver = doc.Version;
             var doc_ = doc.EnvId;
             
-            using (FileStream stream = new FileStream(doc.Location, FileMode.Open, FileAccess.Read))
+            // A file that can't be opened fails the upload too.
+            try
             {
-                try
+                using (FileStream stream = new FileStream(doc.Location, FileMode.Open, FileAccess.Read))
                 {
                     var newVersion = api.document.PutDocument(stream, doc_, ver, environmentNeedsQuotes, null, cts);
                     await Task.WhenAll(newVersion);
                     Log.Debug("DLPManager uploaded unsaved changes to the web");               
                 }
-                catch (Exception er)
-                {
-                    Log.Debug("DLPManager failed to upload changes before deleting in document: {document}", doc.Location);
-                    Log.Debug(er.ToString());
-                    return false;
-                }         
+            }
+            catch (Exception er)
+            {
+                Log.Debug("DLPManager failed to upload changes before deleting in document: {document}", doc.Location);
+                Log.Debug(er.ToString());
+                return false;
             }
             return true;
 
@@ -157,11 +164,14 @@ namespace callaTix
 
         private static void AnalyzeDocumentsState(Object source, ElapsedEventArgs e) 
         {
-            if (_trackingList.Count == 0) {
-                _timer.Stop();
-                _timerIsRunning = false;
-                Log.Debug("DLPManager stoped timer, there is no documents to track");
-                return;
+            lock (_timerLock)
+            {
+                if (_trackingList.Count == 0) {
+                    _timer.Stop();
+                    _timerIsRunning = false;
+                    Log.Debug("DLPManager stoped timer, there is no documents to track");
+                    return;
+                }
             }
 
             var trackingListCopy = new ConcurrentDictionary<string, LocalDocument>();
@@ -176,7 +186,9 @@ namespace callaTix
                 LocalDocument doc = item.Value;
                 var isOpen = DocumentFunctions.FileIsOpen(doc.Location);
 
-                if (!isOpen){
+                // A closed document leaves the list while it is handled, so no later tick handles it
+                // again meanwhile.
+                if (!isOpen && _trackingList.TryRemove(item.Key, out doc)){
                     
                     HandleClosedDocument(doc, _api, _localDocumentList);
                 }
@@ -204,6 +216,7 @@ namespace callaTix
             if (!isSuccessUpload)
             {
                 Log.Debug("DLPManager failed to upload changes and skiped delete of DLP file: {document} ", document.Location);
+                StartTrackingDocumentState(document, localDocList, api);
                 return;
             }
 

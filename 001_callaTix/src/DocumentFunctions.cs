@@ -185,9 +185,9 @@ namespace callaTix
                 bool changed = false;
                 //dates will differ if the user modified the downloaded file
 
-                string timeOpenformat = oFileDateCompare.ToString("yyyy-MM-dd hh:mm:ss");
+                string timeOpenformat = oFileDateCompare.ToString("yyyy-MM-dd HH:mm:ss");
 
-                if (!tCreatedTime.ToString("yyyy-MM-dd hh:mm:ss").Equals(timeOpenformat))
+                if (!tCreatedTime.ToString("yyyy-MM-dd HH:mm:ss").Equals(timeOpenformat))
                 {
                     if (oFileDateCompare > cFileDateCompare)
                     {
@@ -199,8 +199,9 @@ namespace callaTix
             }
             catch (Exception e)
             {
+                // Unknown counts as changed, so the copy is uploaded before it is ever deleted.
                 Log.Error("Failed to determine if file needs upload. Exeption:" + e.ToString());
-                return false;
+                return true;
             }
             
         }

@@ -75,6 +75,11 @@ namespace callaTix
                 localDoc = await NewDocumentAssociation(localDoc, location, doc, num, ver);
                 localDoc.NewDocumentUploaded = true;
             }
+            if (localDoc == null)
+            {
+                Log.Error("Attempted to upload {doc}, which has no local copy and no location.", doc);
+                return new { success = false };
+            }
 
             localDoc.DocNum = num;
             localDoc.EnvId = doc.Replace('/', ':');

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 
 namespace callaTix {
@@ -37,7 +38,8 @@ namespace callaTix {
                   nameList.Add(Enum.GetName(typeof(OptionalAttributes), optAttrName));
               }
           }
-          return nameList;
+          // Members that share a value, such as DispNames and DisplayNames, are named once.
+          return nameList.Distinct().ToList();
       }
   }
 }

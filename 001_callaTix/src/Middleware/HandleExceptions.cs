@@ -45,7 +45,8 @@ namespace callaTix.Middleware
                     response.Headers["Access-Control-Allow-Origin"] = origin;
                     return response;
                 }
-                if (ex is WebException)
+                // A WebException without an HTTP answer (a timeout, a refused connection) is answered below as any other.
+                if (ex is WebException && ((WebException)ex).Response is HttpWebResponse)
                 {
                     var webEx = ex as WebException;
                     var status = ((WebResponse)webEx.Response as HttpWebResponse).StatusCode;
@@ -109,7 +110,7 @@ namespace callaTix.Middleware
                             {
                                 serializer.Serialize(tw, new
                                 {
-                                    status = Nancy.HttpStatusCode.BadRequest,
+                                    status = Nancy.HttpStatusCode.NotAcceptable,
                                     message = ex.Message,
                                     hresult = ex.HResult
                                 });
@@ -136,7 +137,7 @@ namespace callaTix.Middleware
                             {
                                 serializer.Serialize(tw, new
                                 {
-                                    status = Nancy.HttpStatusCode.BadRequest,
+                                    status = Nancy.HttpStatusCode.Locked,
                                     message = ex.Message,
                                     hresult = ex.HResult
                                 });
@@ -163,7 +164,7 @@ namespace callaTix.Middleware
                             {
                                 serializer.Serialize(tw, new
                                 {
-                                    status = Nancy.HttpStatusCode.BadRequest,
+                                    status = Nancy.HttpStatusCode.PreconditionFailed,
                                     message = ex.Message,
                                     hresult = ex.HResult
                                 });
@@ -190,7 +191,7 @@ namespace callaTix.Middleware
                             {
                                 serializer.Serialize(tw, new
                                 {
-                                    status = Nancy.HttpStatusCode.BadRequest,
+                                    status = Nancy.HttpStatusCode.UpgradeRequired,
                                     message = ex.Message,
                                     hresult = ex.HResult
                                 });
@@ -215,7 +216,7 @@ namespace callaTix.Middleware
                         {
                             serializer.Serialize(tw, new
                             {
-                                status = Nancy.HttpStatusCode.BadRequest,
+                                status = Nancy.HttpStatusCode.InternalServerError,
                                 message = ex.Message,
                                 hresult = ex.HResult,
                                 stack_trace = ex.StackTrace

@@ -43,9 +43,9 @@ namespace callaTix.Middleware
                     }
                     return null;
                 }
-                else if (headers.Contains("User", StringComparer.Ordinal) &&
-                    headers.Contains("Api-Host", StringComparer.Ordinal) &&
-                    headers.Contains("Access-Token", StringComparer.Ordinal))
+                else if (headers.Contains("User", StringComparer.OrdinalIgnoreCase) &&
+                    headers.Contains("Api-Host", StringComparer.OrdinalIgnoreCase) &&
+                    headers.Contains("Access-Token", StringComparer.OrdinalIgnoreCase))
                 {
                     var user = ctx.Request.Headers["User"].FirstOrDefault();
                     if (String.IsNullOrWhiteSpace(user))

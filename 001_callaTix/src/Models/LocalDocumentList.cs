@@ -37,7 +37,7 @@ namespace callaTix.Models
             var key = CreateLocalDocumentListKey(host, user);
             if (!LOCAL_DOCUMENT_LISTS.ContainsKey(key))
             {
-                LOCAL_DOCUMENT_LISTS[key] = new LocalDocumentList(host, user);
+                LOCAL_DOCUMENT_LISTS.TryAdd(key, new LocalDocumentList(host, user));
             }
             return LOCAL_DOCUMENT_LISTS[key];
         }
@@ -61,8 +61,9 @@ namespace callaTix.Models
         public LocalDocumentList(string host, string user)
         {
             User = user;
-            if (host.EndsWith("zentanor.com", StringComparison.InvariantCultureIgnoreCase) || host.EndsWith("netvoyage.com", StringComparison.InvariantCultureIgnoreCase) ||
-                host.EndsWith("zentanor.us", StringComparison.InvariantCultureIgnoreCase))
+            // The host must be one of the domains or end in a dot and one of them.
+            if (("." + host).EndsWith(".zentanor.com", StringComparison.InvariantCultureIgnoreCase) || ("." + host).EndsWith(".netvoyage.com", StringComparison.InvariantCultureIgnoreCase) ||
+                ("." + host).EndsWith(".zentanor.us", StringComparison.InvariantCultureIgnoreCase))
             {
                 Host = host;
                 Documents = new ConcurrentDictionary<string, LocalDocument>();

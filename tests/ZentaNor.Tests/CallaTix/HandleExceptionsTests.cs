@@ -25,7 +25,8 @@ namespace ZentaNor.Tests.CallaTix
             new object[] { new SessionLockedByLocalUser("bad"), HttpStatusCode.Locked, "1.2.3" },
             new object[] { new RenviDexNotinstalledException(true), HttpStatusCode.PreconditionFailed, "True" },
             new object[] { new InvalidRenviDexUser("bad"), HttpStatusCode.UpgradeRequired, "1.2.3" },
-            new object[] { new InvalidOperationException("bad"), HttpStatusCode.InternalServerError, "1.2.3" }
+            new object[] { new InvalidOperationException("bad"), HttpStatusCode.InternalServerError, "1.2.3" },
+            new object[] { new System.Net.WebException("unreached"), HttpStatusCode.InternalServerError, "1.2.3" }
         };
 
         [Theory]

@@ -44,6 +44,7 @@ namespace ZentaNor.Tests.CallaTix
             Assert.Equal("ZN:!.1/att-1|2|0", LocalDocumentList.CreateAttachmentKey("ZN:!.1/old|9", 2, 0, "att-1"));
             Assert.Equal("vault.zentanor.com|u1", LocalDocumentList.CreateLocalDocumentListKey("vault.zentanor.com", "u1"));
             Assert.Throws<ArgumentException>(() => new LocalDocumentList("vault.example.com", "u1"));
+            Assert.Throws<ArgumentException>(() => new LocalDocumentList("vaultzentanor.com", "u1"));
         }
 
         [Fact]
@@ -83,7 +84,7 @@ namespace ZentaNor.Tests.CallaTix
         }
 
         [Fact]
-        public void NeedsUpload_OnlyWhenWrittenSinceCreatedAndAfterTheServerChange()
+        public void NeedsUpload_OnlyWhenWrittenSinceCreatedAndAfterTheServerChange_OrWhenThatCantBeTold()
         {
             var document = Document("Change", 1);
             document.Location = Path.Combine(StandIn.NewFolder(), "change.docx");
@@ -100,11 +101,14 @@ namespace ZentaNor.Tests.CallaTix
             var olderThanServer = DocumentFunctions.NeedsUpload(document);
             document.Location = document.Location + ".gone";
             var missing = DocumentFunctions.NeedsUpload(document);
+            document.Info.Attributes = null;
+            var unknown = DocumentFunctions.NeedsUpload(document);
 
             Assert.False(untouched);
             Assert.True(edited);
             Assert.False(olderThanServer);
             Assert.False(missing);
+            Assert.True(unknown);
         }
 
         [Fact]
