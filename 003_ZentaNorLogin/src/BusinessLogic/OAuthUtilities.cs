@@ -249,15 +249,22 @@ namespace ZentaNor.Login.BusinessLogic
 
             try
             {
-                string refreshToken = authenticationStorageAdapter.GetRefreshToken();
                 // The out parameter cannot be captured in a lambda, so it is copied into a local
                 // first.
                 string clientIdForFunciton = clientId;
-                // The refresh runs under a per-client-id lock, so concurrent refreshes for the
-                // same client are serialized.
+                // The refresh runs under a per-client-id lock, and the stored tokens are read
+                // inside it, so a concurrent call for the same client sees the tokens the first
+                // one saved.
                 return oAuthLocker.ExecuteLocked(clientId,
                     () =>
                     {
+                        // An access token that hasn't expired is kept, and no request is sent.
+                        if (authenticationStorageAdapter.GetAccessTokenExpirationDate() > DateTime.Now)
+                        {
+                            return new OperationResult<NdRefreshTokenResponse> { Status = Contracts.Enums.OperationStatus.Success };
+                        }
+
+                        string refreshToken = authenticationStorageAdapter.GetRefreshToken();
                         OperationResult<NdRefreshTokenResponse> response = oAuth.ObtainTokensByRefreshToken(refreshToken, clientIdForFunciton, clientSecret);
 
                         if (response.IsSuccessful)

@@ -95,14 +95,18 @@ namespace ZentaNor.Tests.Login
         }
 
         [Fact]
-        public void GetActualTokens_StoresTokensOnlyWhenTheRefreshSucceeds()
+        public void GetActualTokens_RefreshesOnlyAnExpiredToken_AndStoresTokensOnlyWhenTheRefreshSucceeds()
         {
-            login.Stored = login.SignedIn();
+            var signedIn = login.Stored = login.SignedIn();
+            var kept = login.Utilities.GetActualTokens();
+            signedIn.ExpiresIn = 0;
             var renewed = login.Utilities.GetActualTokens();
             var stale = new ZentaNor.Login.Contracts.Models.Rest.NdRefreshTokenResponse { AccessToken = "old", RefreshToken = "unknown" };
             login.Stored = stale;
             var failed = login.Utilities.GetActualTokens();
 
+            Assert.Equal(signedIn.AccessToken, kept.AccessToken);
+            Assert.NotEqual(signedIn.AccessToken, renewed.AccessToken);
             Assert.Equal("u1", login.Utilities.GetUserInfo(renewed.AccessToken).Id);
             Assert.Same(stale, login.Stored);
             Assert.Equal("old", failed.AccessToken);
@@ -117,6 +121,7 @@ namespace ZentaNor.Tests.Login
             Assert.Throws<CryptographicException>(() => login.Utilities.GetActualTokens());
             login.ReadFailure = null;
             login.Stored = login.SignedIn();
+            login.Stored.ExpiresIn = 0;
             CallContext.SetData("3dPartyClientId", new ClientContext { ClientId = "third-party", ClientSecret = "x" });
             var before = login.Stored;
 
