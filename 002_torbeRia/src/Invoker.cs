@@ -42,6 +42,7 @@ namespace torbeRia
             _InvokeTopLevelForm.TopMost = true;
             _InvokeTopLevelForm.TopMost = false;
             InvokeResult = InvokeDialog.ShowDialog(_InvokeTopLevelForm);
+            _InvokeTopLevelForm.Dispose();
         }
     }
 }

@@ -219,10 +219,8 @@ namespace torbeRia.BusinessLogic
             }
             catch
             {
-                // A failed read returns an empty string rather than null, so callers treat it as a
-                // found value and stop falling back. In the machine hive it also marks the setting
-                // read-only.
-                return "";
+                // A failed read counts as no value, so callers fall back as for a missing one.
+                return null;
             }
         }
 

@@ -24,14 +24,13 @@ namespace torbeRia.Views
 
         public MessageForm(string errorMessage, string title, string checkBoxText, MessageBoxIcon messageBoxIconType)
         {
-            // These calls run before InitializeComponent, so they act on the form before its size
-            // and TopMost are set.
+            InitializeComponent();
+            // These calls follow InitializeComponent, so they act on the form's own size.
             CenterToScreen();
             WindowState = FormWindowState.Normal;
             BringToFront();
             Focus();
 
-            InitializeComponent();
             // Must follow InitializeComponent, which sets Text to a fixed value that this
             // overrides.
             Text = title;

@@ -1,14 +1,18 @@
+using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using Microsoft.Win32;
 using torbeRia.BusinessLogic;
 using torbeRia.BusinessLogic.Infrastructure;
 using torbeRia.BusinessLogic.Infrastructure.ConcreteClasses;
+using torbeRia.BusinessLogic.Infrastructure.Interfaces;
 using torbeRia.Properties;
 using Xunit;
 using ZentaNor.Login.Contracts.Interfaces;
@@ -56,7 +60,7 @@ namespace ZentaNor.Tests.TorbeRia
             typeof(Settings).GetProperty(name).GetCustomAttribute<DefaultSettingValueAttribute>().Value));
 
         [Fact]
-        public void RegistrySettingsProvider_ReadsUserValues_KeepsMachineValuesReadOnly_AndCopiesRenviDexValuesToTheUserKey()
+        public void RegistrySettingsProvider_ReadsUserValues_KeepsMachineValuesReadOnly_AndCopiesRenviDexValuesToTheUserKey_AndReadsPastAnUnreadableMachineHive()
         {
             var provider = (RegistrySettingsProvider)FormatterServices.GetUninitializedObject(typeof(RegistrySettingsProvider));
             typeof(RegistrySettingsProvider).GetField("registryAdapter", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(provider, new RegistryAdapter());
@@ -77,12 +81,32 @@ namespace ZentaNor.Tests.TorbeRia
                 Assert.Equal("host-two.example", values["Host"].SerializedValue);
                 Assert.Null(values["ProxyPort"].SerializedValue);
                 Assert.Equal("host-two.example", Get(Registry.CurrentUser, MileVio, "Host"));
+
+                typeof(RegistrySettingsProvider).GetField("registryAdapter", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(provider, new MachineHiveDenied().GetTransparentProxy());
+                var denied = provider.GetPropertyValues(context, new SettingsPropertyCollection { Property("LoginRepoID") })["LoginRepoID"];
+
+                Assert.Equal("repo-user", denied.SerializedValue);
+                Assert.False(denied.Property.IsReadOnly);
             }
             finally
             {
                 Registry.CurrentUser.DeleteSubKeyTree(@"Software\ZentaNor", false);
                 Registry.CurrentUser.DeleteSubKeyTree(@"Software\VelveDex", false);
                 Registry.LocalMachine.DeleteSubKeyTree(@"Software\ZentaNor", false);
+            }
+        }
+
+        /// <summary>The registry, where every read of the machine hive fails as access denied does.</summary>
+        private class MachineHiveDenied : RealProxy
+        {
+            public MachineHiveDenied() : base(typeof(IRegistryAdapter)) { }
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                return (RegistryHive)call.Args[0] == RegistryHive.LocalMachine
+                    ? new ReturnMessage(new UnauthorizedAccessException(), call)
+                    : new ReturnMessage(call.MethodBase.Invoke(new RegistryAdapter(), call.Args), null, 0, null, call);
             }
         }
 

@@ -7,10 +7,10 @@ namespace torbeRia.BusinessLogic.Infrastructure
     {
         private const string MUTEX_NAME = "{mileVioMutex84043}";
         /// <summary>
-        /// This is created once per process on first use of the type. With initiallyOwned, the
-        /// creating thread owns it only if the name was new.
+        /// This is created once per process on first use of the type, unowned: the constructor's
+        /// WaitOne takes it, once, so Dispose's one release frees it.
         /// </summary>
-        private static Mutex GuardMutex = new Mutex(initiallyOwned: true, name: MUTEX_NAME);
+        private static Mutex GuardMutex = new Mutex(initiallyOwned: false, name: MUTEX_NAME);
         private bool createdNew = false;
         private bool disposed = false;
 

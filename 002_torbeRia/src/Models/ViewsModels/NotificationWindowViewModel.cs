@@ -231,11 +231,6 @@ namespace torbeRia.Models.ViewsModels
 
 		private bool Login(bool forceShowLoginDialog)
 		{
-			// The locker stays reset for the whole login flow, so anything waiting on it blocks
-			// until the finally block sets it again, including after an exception.
-			LoginFormLocker.ResetIfSet();
-			webBrowserHelper.Restart();
-
 			// While a "don't ask" window is active, a non-forced login never shows a dialog and
 			// only reports the current signed-in state. Menu and message-driven logins always pass
 			// true.
@@ -243,6 +238,11 @@ namespace torbeRia.Models.ViewsModels
 			{
 				return IsUserLoggedIn();
 			}
+
+			// The locker stays reset for the whole login flow, so anything waiting on it blocks
+			// until the finally block sets it again, including after an exception.
+			LoginFormLocker.ResetIfSet();
+			webBrowserHelper.Restart();
 
 			ProxyHelper.SetProxyForProcess(container.Get());
 			try

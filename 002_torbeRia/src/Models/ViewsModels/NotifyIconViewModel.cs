@@ -41,6 +41,8 @@ namespace torbeRia.Models.ViewsModels
         
 		private readonly IWebBrowserHelper webBrowserHelper;
 
+		private IDisposable logoutSubscription;
+
 		#endregion
 
 		#region Init
@@ -163,7 +165,7 @@ namespace torbeRia.Models.ViewsModels
 			
 			// The UI-safe subscription closes windows on the dispatcher thread. This runs
 			// alongside the NotificationWindowViewModel handler that clears the tokens.
-			this.globalEvents.Of<LogoutMessage>().SubscribeUISafe(_ => this.OnLogout(), exceptionLogger);
+			this.logoutSubscription = this.globalEvents.Of<LogoutMessage>().SubscribeUISafe(_ => this.OnLogout(), exceptionLogger);
 
 			this.webBrowserHelper.PreInitializeEoEngineIfNeeded();
 		}
@@ -175,6 +177,7 @@ namespace torbeRia.Models.ViewsModels
 			this.trayIcon.MouseDoubleClick -= TrayIconMouseDoubleClick;
 
 			((IDisposable)this.trayIcon).Dispose();
+			this.logoutSubscription?.Dispose();
 		}
 
 		#region Event handlers
