@@ -73,9 +73,9 @@ namespace ZentaNor.Login.Presentation.Controls
             WebView.IsReadyChanged += WebView_IsReadyChanged;
             WebView.NeedClientCertificate += WebView_NeedClientCertificate;
             Loaded += LoginWebControl_Loaded;
-            // Unload tears the view down for good: handlers are detached, the view is disposed,
-            // and its recreate entry is dropped so the static map does not keep this control
-            // alive.
+            // Unload tears the view down: handlers are detached, the view is disposed, and its
+            // recreate entry is dropped so the static map does not keep this control alive. A
+            // later load builds a new view.
             Unloaded += (sender, args) =>
             {
                 Runtime.Exception -= Runtime_Exception;
@@ -88,6 +88,7 @@ namespace ZentaNor.Login.Presentation.Controls
                     WebView.NewWindow -= WebViewOnNewWindow;
                     WebView.LoadFailed -= WebViewOnLoadFailed;
                     WebView.BeforeRequestLoad -= WebView_BeforeRequestLoad;
+                    WebView.AfterReceiveHeaders -= WebView_AfterReceiveHeaders;
                     WebView.IsReadyChanged -= WebView_IsReadyChanged;
                     WebView.NeedClientCertificate -= WebView_NeedClientCertificate;
                     WebView.Dispose();
@@ -381,13 +382,19 @@ namespace ZentaNor.Login.Presentation.Controls
         /// <summary>
         /// On first load the native view is created under the owning window. On a later load with
         /// an idle, empty, ready view, no IsReadyChanged event will fire again, so readiness is
-        /// signalled here instead.
+        /// signalled here instead. A load after an unload, which disposed the view, builds a new
+        /// one.
         /// </summary>
         private void LoginWebControl_Loaded(object sender, RoutedEventArgs e)
         {
             try
             {
-                if (!WebView.IsCreated)
+                if (WebView == null)
+                {
+                    Runtime.Exception += Runtime_Exception;
+                    RecreateWebView();
+                }
+                else if (!WebView.IsCreated)
                 {
                     var windowInteropHelper = new WindowInteropHelper(this.GetVisualParent<Window>());
                     var ownerHwnd = windowInteropHelper.EnsureHandle();
@@ -427,23 +434,27 @@ namespace ZentaNor.Login.Presentation.Controls
         /// <summary>
         /// Replaces a crashed view with a new one at the same URL. The old view is detached and
         /// disposed before the new one is registered, so the static map never holds a disposed
-        /// view.
+        /// view. With no view left by an unload, the new one loads the control's Url.
         /// </summary>
         private void RecreateWebView()
         {
-            var url = WebView.Url;
-            WebView.UrlChanged -= WebViewUrlChanged;
-            WebView.BeforeNavigate -= WebViewBeforeNavigate;
-            WebView.LoadCompleted -= WebViewLoadCompleted;
-            WebView.NewWindow -= WebViewOnNewWindow;
-            WebView.LoadFailed -= WebViewOnLoadFailed;
-            WebView.BeforeRequestLoad -= WebView_BeforeRequestLoad;
-            WebView.IsReadyChanged -= WebView_IsReadyChanged;
-            WebView.NeedClientCertificate -= WebView_NeedClientCertificate;
-            WebView.Dispose();
-            if (recreateWebViewActions.ContainsKey(WebView))
+            var url = WebView != null ? WebView.Url : Url;
+            if (WebView != null)
             {
-                recreateWebViewActions.Remove(WebView);
+                WebView.UrlChanged -= WebViewUrlChanged;
+                WebView.BeforeNavigate -= WebViewBeforeNavigate;
+                WebView.LoadCompleted -= WebViewLoadCompleted;
+                WebView.NewWindow -= WebViewOnNewWindow;
+                WebView.LoadFailed -= WebViewOnLoadFailed;
+                WebView.BeforeRequestLoad -= WebView_BeforeRequestLoad;
+                WebView.AfterReceiveHeaders -= WebView_AfterReceiveHeaders;
+                WebView.IsReadyChanged -= WebView_IsReadyChanged;
+                WebView.NeedClientCertificate -= WebView_NeedClientCertificate;
+                WebView.Dispose();
+                if (recreateWebViewActions.ContainsKey(WebView))
+                {
+                    recreateWebViewActions.Remove(WebView);
+                }
             }
 
             // The new view must be attached to WebControl before Create, so it is shown in place
@@ -457,6 +468,7 @@ namespace ZentaNor.Login.Presentation.Controls
             WebView.NewWindow += WebViewOnNewWindow;
             WebView.LoadFailed += WebViewOnLoadFailed;
             WebView.BeforeRequestLoad += WebView_BeforeRequestLoad;
+            WebView.AfterReceiveHeaders += WebView_AfterReceiveHeaders;
             WebView.IsReadyChanged += WebView_IsReadyChanged;
             WebView.NeedClientCertificate += WebView_NeedClientCertificate;
             if (!WebView.IsCreated)

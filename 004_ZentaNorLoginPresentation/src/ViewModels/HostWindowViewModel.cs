@@ -33,8 +33,8 @@ namespace ZentaNor.Login.Presentation.ViewModels
             Hosts = hostSettingsProvider.HostSettings.OrderBy(k => k.OrderNumber)
                 .Select(host => new HostViewModel(host.Name)).ToList();
 
-            // Null when the saved name matches no listed host; the comparison in ChangeHost then
-            // treats any selection as a change.
+            // Null when the saved name matches no listed host; ChangeHost then treats any chosen
+            // host as a change, and no choice as none.
             SelectedHost = initialHost = Hosts.FirstOrDefault(host => host.Name == hostSettingsProvider.GetCurrentSettings().Name);
 
             ChangeHostCommand = ReactiveCommand.Create(ChangeHost);
@@ -48,9 +48,9 @@ namespace ZentaNor.Login.Presentation.ViewModels
 
         private void ChangeHost()
         {
-            // Selecting the already active host skips sign-out and saving, and only closes the
-            // dialog.
-            if (initialHost?.Name != SelectedHost.Name)
+            // Selecting the already active host, or none, skips sign-out and saving, and only
+            // closes the dialog.
+            if (SelectedHost != null && initialHost?.Name != SelectedHost.Name)
             {
                 if (userAdapter.GetCurrentUserId().HasResult)
                 {
