@@ -62,8 +62,9 @@ namespace callaTix.Models
         {
             User = user;
             // The host must be one of the domains or end in a dot and one of them.
-            if (("." + host).EndsWith(".zentanor.com", StringComparison.InvariantCultureIgnoreCase) || ("." + host).EndsWith(".netvoyage.com", StringComparison.InvariantCultureIgnoreCase) ||
-                ("." + host).EndsWith(".zentanor.us", StringComparison.InvariantCultureIgnoreCase))
+            var dottedHost = "." + host;
+            if (dottedHost.EndsWith(".zentanor.com", StringComparison.InvariantCultureIgnoreCase) || dottedHost.EndsWith(".netvoyage.com", StringComparison.InvariantCultureIgnoreCase) ||
+                dottedHost.EndsWith(".zentanor.us", StringComparison.InvariantCultureIgnoreCase))
             {
                 Host = host;
                 Documents = new ConcurrentDictionary<string, LocalDocument>();

@@ -63,7 +63,8 @@ namespace ZentaNor.Tests.TorbeRia
         public void RegistrySettingsProvider_ReadsUserValues_KeepsMachineValuesReadOnly_AndCopiesRenviDexValuesToTheUserKey_AndReadsPastAnUnreadableMachineHive()
         {
             var provider = (RegistrySettingsProvider)FormatterServices.GetUninitializedObject(typeof(RegistrySettingsProvider));
-            typeof(RegistrySettingsProvider).GetField("registryAdapter", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(provider, new RegistryAdapter());
+            var registryAdapter = typeof(RegistrySettingsProvider).GetField("registryAdapter", BindingFlags.NonPublic | BindingFlags.Instance);
+            registryAdapter.SetValue(provider, new RegistryAdapter());
             var context = new SettingsContext { ["mileVioApplicationRegistryPath"] = MileVio, ["renviDexApplicationRegistryPath"] = RenviDex };
             var properties = new SettingsPropertyCollection { Property("LoginRepoID"), Property("ProxyHost"), Property("Host"), Property("ProxyPort") };
             try
@@ -82,7 +83,7 @@ namespace ZentaNor.Tests.TorbeRia
                 Assert.Null(values["ProxyPort"].SerializedValue);
                 Assert.Equal("host-two.example", Get(Registry.CurrentUser, MileVio, "Host"));
 
-                typeof(RegistrySettingsProvider).GetField("registryAdapter", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(provider, new MachineHiveDenied().GetTransparentProxy());
+                registryAdapter.SetValue(provider, new MachineHiveDenied().GetTransparentProxy());
                 var denied = provider.GetPropertyValues(context, new SettingsPropertyCollection { Property("LoginRepoID") })["LoginRepoID"];
 
                 Assert.Equal("repo-user", denied.SerializedValue);
