@@ -1,5 +1,5 @@
-// Example host of 001 (the tray program's part, and no more): hands in the Delegates that 001's code
-// calls and starts the self-host with 001's Bootstrapper on localhost.
+// Example host of callaTix (the tray program's part, and no more): hands in the Delegates that callaTix's code
+// calls and starts the self-host with callaTix's Bootstrapper on localhost.
 // Usage: callaTixHost PORT REST_HOST STORAGE_FOLDER ACCESS_TOKEN
 using System;
 using System.Collections.Concurrent;

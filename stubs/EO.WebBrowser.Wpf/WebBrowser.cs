@@ -1,5 +1,5 @@
 // Plain stand-in for the EO.WebBrowser engine (a browser engine that can't be had here): the types and
-// members that 004's LoginWebControl and WebBrowserHelper use, enough to compile and run the code
+// members that ZentaNor.Login.Presentation's LoginWebControl and WebBrowserHelper use, enough to compile and run the code
 // around them. It renders nothing and loads nothing: LoadUrl raises BeforeNavigate, and unless that
 // cancels, records the address and raises UrlChanged.
 using System;

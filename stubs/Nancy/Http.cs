@@ -1,5 +1,5 @@
 // Small working replacement for Nancy (not served by any registry): the request, response and
-// context types that 001's module and middleware use.
+// context types that callaTix's module and middleware use.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,11 +1,11 @@
 // Replacement for the one helper of the Blend SDK's System.Windows.Interactivity (not served by any
-// registry) that 004's LoginWebControl uses; compiled into 004.
+// registry) that ZentaNor.Login.Presentation's LoginWebControl uses; compiled into ZentaNor.Login.Presentation.
 using System.Collections.Generic;
 using System.Windows.Media;
 
 namespace System.Windows.Interactivity
 {
-    /// <summary>The one helper of the Blend SDK's System.Windows.Interactivity that 004 uses.</summary>
+    /// <summary>The one helper of the Blend SDK's System.Windows.Interactivity that ZentaNor.Login.Presentation uses.</summary>
     public static class DependencyObjectHelper
     {
         /// <summary>The object itself, then its parents up to the root of the visual tree.</summary>

@@ -1,5 +1,5 @@
 // Stand-in for the maker's PKCE sign-in library (not served by any registry): the options that
-// 003's OAuthUtilities fills in.
+// ZentaNor.Login's OAuthUtilities fills in.
 namespace ZentaNor.Authorization.PKCE.Models.PkceRequestModels
 {
     public class ClientOptions

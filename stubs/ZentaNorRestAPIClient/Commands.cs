@@ -1,5 +1,5 @@
 // Small working replacement for the maker's REST client (not served by any registry): the command
-// groups that 001 calls.
+// groups that callaTix calls.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;

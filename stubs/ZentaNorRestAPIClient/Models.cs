@@ -1,5 +1,5 @@
 // Small working replacement for the maker's REST client (not served by any registry): the models
-// that 001 reads and sends, as JSON.
+// that callaTix reads and sends, as JSON.
 using System;
 using System.Collections.Generic;
 

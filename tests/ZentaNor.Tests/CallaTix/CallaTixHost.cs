@@ -22,8 +22,8 @@ namespace ZentaNor.Tests.CallaTix
     }
 
     /// <summary>
-    /// Does the tray program's part for 001, as the example host does: the Delegates, then the
-    /// self-host with 001's Bootstrapper, in front of the stand-in service.
+    /// Does the tray program's part for callaTix, as the example host does: the Delegates, then the
+    /// self-host with callaTix's Bootstrapper, in front of the stand-in service.
     /// </summary>
     public sealed class CallaTixHost : IDisposable
     {

@@ -16,7 +16,7 @@ using ZentaNorRestAPIClient.Models;
 
 namespace ZentaNor.Tests.CallaTix
 {
-    /// <summary>001's helpers that the program calls as a library.</summary>
+    /// <summary>callaTix's helpers that the program calls as a library.</summary>
     [Collection("callaTix")]
     public class LibraryTests
     {
