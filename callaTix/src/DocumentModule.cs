@@ -24,12 +24,12 @@ namespace callaTix
         /// <summary>
         /// Request-scoped values are read from Context.Items; a missing "Api-Host" yields null.
         /// </summary>
-        public string ApiHost => Context.Items["Api-Host"] as string;
+        public string ApiHost => Context.Items[Constants.API_HOST] as string;
         /// <summary>
         /// A missing or mistyped schema entry throws here.
         /// </summary>
-        public Schema ApiHostSchema => (Schema)Context.Items["Api-Host-Schema"];
-        public LocalDocumentList LocalDocList => Context.Items["LocalDocumentList"] as LocalDocumentList;
+        public Schema ApiHostSchema => (Schema)Context.Items[Constants.API_HOST_SCHEMA];
+        public LocalDocumentList LocalDocList => Context.Items[Constants.LOCAL_DOCUMENT_LIST] as LocalDocumentList;
         #endregion
         public DocumentModule()
         {

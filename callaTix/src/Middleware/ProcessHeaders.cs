@@ -17,11 +17,11 @@ namespace callaTix.Middleware
             {
                 IEnumerable<string> headers = ctx.Request.Headers.Keys;
 
-                string eId = ctx.Request.Headers["eId"].FirstOrDefault();
-                ctx.Items["eId"] = eId;
+                string eId = ctx.Request.Headers[Constants.E_ID].FirstOrDefault();
+                ctx.Items[Constants.E_ID] = eId;
 
-                string browserAgent = ctx.Request.Headers["browser-Agent"].FirstOrDefault();
-                ctx.Items["browser-Agent"] = browserAgent;
+                string browserAgent = ctx.Request.Headers[Constants.BROWSER_AGENT].FirstOrDefault();
+                ctx.Items[Constants.BROWSER_AGENT] = browserAgent;
 
                 ctx.Request.Url.Path = HttpUtility.UrlEncode(ctx.Request.Url.Path);
 
@@ -32,42 +32,42 @@ namespace callaTix.Middleware
 
                 if (ctx.Request.Path.Contains("renvidexext"))
                 {
-                    ctx.Items["Access-Token"] = "Fake_Access_Token";
+                    ctx.Items[Constants.ACCESS_TOKEN] = Constants.FAKE_ACCESS_TOKEN_FOR_EXTENSION;
 
-                    var apiHost_ = ctx.Request.Headers["Api-Host"].FirstOrDefault();
-                    if (!String.IsNullOrWhiteSpace(apiHost_))
+                    var apiHost = ctx.Request.Headers[Constants.API_HOST].FirstOrDefault();
+                    if (!String.IsNullOrWhiteSpace(apiHost))
                     {
-                        var url = new Url(apiHost_);
-                        ctx.Items["Api-Host"] = url.HostName;
-                        ctx.Items["Api-Host-Schema"] = url.IsSecure ? Schema.https : Schema.http;
+                        var url = new Url(apiHost);
+                        ctx.Items[Constants.API_HOST] = url.HostName;
+                        ctx.Items[Constants.API_HOST_SCHEMA] = url.IsSecure ? Schema.https : Schema.http;
                     }
                     return null;
                 }
-                else if (headers.Contains("User", StringComparer.OrdinalIgnoreCase) &&
-                    headers.Contains("Api-Host", StringComparer.OrdinalIgnoreCase) &&
-                    headers.Contains("Access-Token", StringComparer.OrdinalIgnoreCase))
+                else if (headers.Contains(Constants.USER, StringComparer.OrdinalIgnoreCase) &&
+                    headers.Contains(Constants.API_HOST, StringComparer.OrdinalIgnoreCase) &&
+                    headers.Contains(Constants.ACCESS_TOKEN, StringComparer.OrdinalIgnoreCase))
                 {
-                    var user = ctx.Request.Headers["User"].FirstOrDefault();
+                    var user = ctx.Request.Headers[Constants.USER].FirstOrDefault();
                     if (String.IsNullOrWhiteSpace(user))
                     {
                         return new Response { StatusCode = HttpStatusCode.BadRequest, ReasonPhrase = "Invalid User header" };
                     }
-                    var apiHost = ctx.Request.Headers["Api-Host"].FirstOrDefault();
+                    var apiHost = ctx.Request.Headers[Constants.API_HOST].FirstOrDefault();
                     if (String.IsNullOrWhiteSpace(apiHost))
                     {
                         return new Response { StatusCode = HttpStatusCode.BadRequest, ReasonPhrase = "Invalid Api-Host header" };
                     }
-                    var token = ctx.Request.Headers["Access-Token"].FirstOrDefault();
+                    var token = ctx.Request.Headers[Constants.ACCESS_TOKEN].FirstOrDefault();
                     if (String.IsNullOrWhiteSpace(token))
                     {
                         return new Response { StatusCode = HttpStatusCode.BadRequest, ReasonPhrase = "Invalid Access-Token header" };
                     }
 
                     var url = new Url(apiHost);
-                    ctx.Items["Api-Host"] = url.HostName;
-                    ctx.Items["Api-Host-Schema"] = url.IsSecure ? Schema.https : Schema.http;
-                    ctx.Items["Access-Token"] = token;
-                    ctx.Items["LocalDocumentList"] = LocalDocumentList.GetLocalDocumentList(url.HostName, user);
+                    ctx.Items[Constants.API_HOST] = url.HostName;
+                    ctx.Items[Constants.API_HOST_SCHEMA] = url.IsSecure ? Schema.https : Schema.http;
+                    ctx.Items[Constants.ACCESS_TOKEN] = token;
+                    ctx.Items[Constants.LOCAL_DOCUMENT_LIST] = LocalDocumentList.GetLocalDocumentList(url.HostName, user);
                     return null;
                 }
                 else
