@@ -46,7 +46,7 @@ namespace callaTix
             };
         }
 
-        public static void StarTrackingChangesIfNeeded(LocalDocument doc, LocalDocumentList localDocList, API api) {
+        public static void StartTrackingChangesIfNeeded(LocalDocument doc, LocalDocumentList localDocList, API api) {
             
             Task task = new Task(() =>{ 
                 CheckDLPRules(doc, localDocList, api); 
@@ -69,18 +69,17 @@ namespace callaTix
                 if (string.IsNullOrEmpty(repId))
                 {
                     Log.Debug("DLP Manager found missed repository ID, will make a call to get it");
-                    ICollection<string> optionalAttrList = new List<string>();
-                    optionalAttrList = optionalAttrList.Concat(OptionNames
-                        .ToNames(OptionalAttributes.StandardAttributes | OptionalAttributes.StatusAttributes | OptionalAttributes.Versions | OptionalAttributes.Locations)).ToList();
+                    var optionalAttrList = OptionNames
+                        .ToNames(OptionalAttributes.StandardAttributes | OptionalAttributes.StatusAttributes | OptionalAttributes.Versions | OptionalAttributes.Locations);
                     var locations = api.document.GetDocumentInfo(string.Format("{0}|{1}", doc.Info.DocId, doc.Info.DocNum), optionalAttrList).Result.Locations;
                     repId = locations?.Repositories?.FirstOrDefault()?.Guid;
                 }
 
-                DLPResponse DLPdownload = api.dlp.CheckDLPRule(docEnvId, repId, "06b5b170-603d-41d1-8f44-f785731ed0b7").Result;
-                DLPResponse ContentEchoDLP = api.dlp.CheckDLPRule(docEnvId, repId, "e8fe4bef-6408-4048-a108-b2ffd7464908").Result;
+                DLPResponse downloadRule = api.dlp.CheckDLPRule(docEnvId, repId, "06b5b170-603d-41d1-8f44-f785731ed0b7").Result;
+                DLPResponse contentEchoRule = api.dlp.CheckDLPRule(docEnvId, repId, "e8fe4bef-6408-4048-a108-b2ffd7464908").Result;
 
-                bool downloadAllowed = DLPdownload.RulePermitted;
-                bool contentEchoAllowed = ContentEchoDLP.RulePermitted;
+                bool downloadAllowed = downloadRule.RulePermitted;
+                bool contentEchoAllowed = contentEchoRule.RulePermitted;
 
                 if (!downloadAllowed || !contentEchoAllowed)
                 {
@@ -106,9 +105,7 @@ namespace callaTix
             _localDocumentList = localDocList;
 
             var key = LocalDocumentList.CreateDocumentKey(doc.EnvId, doc.DocNum, doc.Version);
-            LocalDocument existedDoc;
-
-            if (_trackingList.TryGetValue(key, out existedDoc))
+            if (_trackingList.ContainsKey(key))
             {
                 Log.Error("Document is already tracking by DLPManager");
                 return;
@@ -137,18 +134,15 @@ namespace callaTix
 
         private static async Task<bool> HandleUnsavedChanges(LocalDocument doc, API api) 
         {
-            var cts = doc.Info.Status?.ContentServerSupported ?? false;
-            var environmentNeedsQuotes = false;
-            var ver = doc.Version;
-            var doc_ = doc.EnvId;
+            var echo = doc.Info.Status?.ContentServerSupported ?? false;
+            var newVersion = false;
             
             // A file that can't be opened fails the upload too.
             try
             {
                 using (FileStream stream = new FileStream(doc.Location, FileMode.Open, FileAccess.Read))
                 {
-                    var newVersion = api.document.PutDocument(stream, doc_, ver, environmentNeedsQuotes, null, cts);
-                    await Task.WhenAll(newVersion);
+                    await api.document.PutDocument(stream, doc.EnvId, doc.Version, newVersion, null, echo);
                     Log.Debug("DLPManager uploaded unsaved changes to the web");               
                 }
             }
@@ -240,8 +234,8 @@ namespace callaTix
             //3- delete document from echo folder
             RemoveDLPDocument(document, localDocList);
             var key = LocalDocumentList.CreateDocumentKey(document.EnvId, document.DocNum, document.Version);
-            LocalDocument tempDoc;
-            _trackingList.TryRemove(key, out tempDoc);
+            _trackingList.TryRemove(key, out _);
+
       
         }
     }

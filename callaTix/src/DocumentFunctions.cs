@@ -49,9 +49,7 @@ namespace callaTix
             localInfo.ReadOnly = true;
             localInfo.Echoed = false;
             localInfo.IsAttachment = isAttachment;
-            string fileName = LocalDocList.GetFileLocation(localInfo);
-
-            localInfo.Location = fileName;
+            localInfo.Location = LocalDocList.GetFileLocation(localInfo);
 
             return localInfo;
         }
@@ -125,9 +123,7 @@ namespace callaTix
                 XPathDocument coverDocument = new XPathDocument(XmlReader.Create(new StringReader(coverSheetData),
                                                                 new XmlReaderSettings { DtdProcessing = DtdProcessing.Parse, XmlResolver = null }));
                 XslCompiledTransform coverTransformInstance = new XslCompiledTransform();
-                string templatesUrl = "http://" + hostName + "/neWeb2/templates/";
-                string xslUrl = templatesUrl;
-                xslUrl += "cover.xslt";
+                string xslUrl = "http://" + hostName + "/neWeb2/templates/cover.xslt";
                 coverTransformInstance.Load(xslUrl);
 
                 string localPath = Path.Combine(Delegates.GetFileStorageLocation(), CleanDirectoryPath(hostName), CleanDirectoryPath(username));
@@ -178,18 +174,19 @@ namespace callaTix
         {
             try
             {
-                DateTime oFileDateCompare = System.IO.File.GetLastWriteTimeUtc(doc.Location);
-                DateTime tCreatedTime = Delegates.GetCreatedTime(doc.Location);
+                DateTime fileWriteTime = File.GetLastWriteTimeUtc(doc.Location);
+                DateTime createdTime = Delegates.GetCreatedTime(doc.Location);
 
-                DateTime cFileDateCompare = doc.Info.Attributes.Modified;
+                DateTime serverModified = doc.Info.Attributes.Modified;
                 bool changed = false;
                 //dates will differ if the user modified the downloaded file
 
-                string timeOpenformat = oFileDateCompare.ToString("yyyy-MM-dd HH:mm:ss");
+                string fileWriteTimeText = fileWriteTime.ToString("yyyy-MM-dd HH:mm:ss");
 
-                if (!tCreatedTime.ToString("yyyy-MM-dd HH:mm:ss").Equals(timeOpenformat))
+                if (!createdTime.ToString("yyyy-MM-dd HH:mm:ss").Equals(fileWriteTimeText))
                 {
-                    if (oFileDateCompare > cFileDateCompare)
+                    if (fileWriteTime > serverModified)
+
                     {
                         changed = true;
                     }

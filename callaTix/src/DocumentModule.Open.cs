@@ -118,12 +118,12 @@ namespace callaTix
 			DLPManager.InitDLPManager(DeleteDLPDocument);
 
 			// Start tracking changes to the document if needed.
-			DLPManager.StarTrackingChangesIfNeeded(document, LocalDocList, Api);
+			DLPManager.StartTrackingChangesIfNeeded(document, LocalDocList, Api);
 			Log.Debug("Document Open call succeeded");
 			return new { success = true };
 		}
 
-		private bool DeleteDLPDocument(LocalDocument document, LocalDocumentList LocalDocListObject)
+		private bool DeleteDLPDocument(LocalDocument document, LocalDocumentList localDocList)
 		{
 			dynamic key = new
 			{
@@ -134,7 +134,7 @@ namespace callaTix
 			try
 			{
 				// Any exception from the delete is reported to the caller as false.
-				return DeleteDocument(LocalDocListObject, document, document.EnvId, key);
+				return DeleteDocument(localDocList, document, document.EnvId, key);
 			}
 			catch
 			{

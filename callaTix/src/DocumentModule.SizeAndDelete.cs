@@ -20,9 +20,8 @@ namespace callaTix
     {
       Log.Debug("Document Size call was made");
 
-      string id;
+      LocalDocument doc = LocalDocList.GetDocument(((string)args.doc).Trim(), args.num, args.ver);
 
-      LocalDocument doc = LocalDocList.GetDocument(id = ((string)args.doc).Trim(), args.num, args.ver);
 
       if (doc == null)
       {
@@ -83,7 +82,7 @@ namespace callaTix
       };
     }
 
-    private bool DeleteDocument(LocalDocumentList LocalDocListObject, LocalDocument doc, string docEnv, dynamic args)
+    private bool DeleteDocument(LocalDocumentList localDocList, LocalDocument doc, string docEnv, dynamic args)
     {
       try
       {
@@ -92,7 +91,7 @@ namespace callaTix
 
         File.Delete(doc.Location);
 
-        return DeleteDocumentFromLocalList(LocalDocListObject, doc, docEnv, args);
+        return DeleteDocumentFromLocalList(localDocList, doc, docEnv, args);
       }
       catch (Exception ex)
       {
@@ -103,7 +102,7 @@ namespace callaTix
           // If the file had already been uploaded then Windows is probably locking the file because it is still open in the client
           Log.Error(ex, doc.Info.Attributes.Name + " was not deleted with IOException exception.");
 
-          DeleteDocumentFromLocalList(LocalDocListObject, doc, docEnv, args);
+          DeleteDocumentFromLocalList(localDocList, doc, docEnv, args);
 
           _ = Task.Run(() => Delegates.ShowSingleErrorMessage("Your files were uploaded successfully, but ZentaNor does not have permission to remove the original local copy"));
 
@@ -119,12 +118,12 @@ namespace callaTix
     /// Drops the document's entry from the local list and saves the list; false when it was not
     /// in the list.
     /// </summary>
-    private bool DeleteDocumentFromLocalList(LocalDocumentList LocalDocListObject, LocalDocument doc, string docEnv, dynamic args)
+    private bool DeleteDocumentFromLocalList(LocalDocumentList localDocList, LocalDocument doc, string docEnv, dynamic args)
     {
       var removed = false;
-      foreach (var entry in LocalDocListObject.Documents.Where(entry => entry.Value == doc).ToList())
+      foreach (var entry in localDocList.Documents.Where(entry => entry.Value == doc).ToList())
       {
-        removed |= LocalDocListObject.Documents.TryRemove(entry.Key, out _);
+        removed |= localDocList.Documents.TryRemove(entry.Key, out _);
       }
 
       LocalDocumentList.Save();

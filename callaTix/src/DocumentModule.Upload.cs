@@ -154,16 +154,9 @@ namespace callaTix
                         options.Add("modified", File.GetLastWriteTimeUtc(location).ToString("u"));
                     }
 
-                    var putTask = Api.document.PutDocument(stream, uploadId, ver, newver, options, echo);
+                    resp = await Api.document.PutDocument(stream, uploadId, ver, newver, options, echo);
 
-                    await Task.WhenAll(putTask);
-
-
-                    resp = putTask.Result;
-                    var names = new List<string>();
-
-
-                    names = OptionNames.ToNames(OptionalAttributes.StandardAttributes
+                    var names = OptionNames.ToNames(OptionalAttributes.StandardAttributes
                            | OptionalAttributes.StatusAttributes
                            | OptionalAttributes.Versions
                            | OptionalAttributes.Locations).ToList();
@@ -233,8 +226,8 @@ namespace callaTix
             }
 
 
-            object newVer = "";
-            if (resp.TryGetValue("newVer", out newVer))
+            if (resp.TryGetValue("newVer", out object newVer))
+
             {
                 if (int.TryParse(newVer.ToString(), out var newVerNum))
                 {

@@ -89,15 +89,14 @@ namespace callaTix.Helpers
 
         private static byte[] GetKey()
         {
-            string _Key = key_one + key_two;  // making the final key as 16 bytes.
-            return Encoding.ASCII.GetBytes(_Key);
+            return Encoding.ASCII.GetBytes(key_one + key_two);  // making the final key as 16 bytes.
         }
 
 
         private static byte[] GetInitVector()
         {
-            string _initVector = initVector_one + initVector_two;
-            return Encoding.ASCII.GetBytes(_initVector);
+            return Encoding.ASCII.GetBytes(initVector_one + initVector_two);
+
         }
     }
 }

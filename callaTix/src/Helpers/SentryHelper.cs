@@ -34,7 +34,8 @@ namespace callaTix.Helpers
                         List<string> lines = streamReader.ReadToEnd().Split('\n').Reverse().Take(200).ToList();
                         foreach (string line in lines)
                         {
-                            sEvent.Message = sEvent.Message.ToString() + line + "\n";
+                            sEvent.Message = sEvent.Message + line + "\n";
+
                         }
                     }
                 }

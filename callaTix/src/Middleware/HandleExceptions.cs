@@ -49,7 +49,7 @@ namespace callaTix.Middleware
                 if (ex is WebException && ((WebException)ex).Response is HttpWebResponse)
                 {
                     var webEx = ex as WebException;
-                    var status = ((WebResponse)webEx.Response as HttpWebResponse).StatusCode;
+                    var status = (webEx.Response as HttpWebResponse).StatusCode;
                     using (var stream = webEx.Response.GetResponseStream())
                     using (var reader = new StreamReader(stream))
                     {
@@ -79,10 +79,10 @@ namespace callaTix.Middleware
                             StatusCode = (Nancy.HttpStatusCode)status,
                             ReasonPhrase = Delegates.MileVioVersionInfo(),
                             Contents = responseStream => {
-                                var serializer1 = JsonSerializer.CreateDefault();
+                                var serializer = JsonSerializer.CreateDefault();
                                 using (var tw = new JsonTextWriter(new StreamWriter(new UnclosableStreamWrapper(responseStream))))
                                 {
-                                    serializer1.Serialize(tw, new
+                                    serializer.Serialize(tw, new
                                     {
                                         status,
                                         hresult = ex.HResult,
@@ -99,7 +99,7 @@ namespace callaTix.Middleware
                 }
                 if (ex is AccessViolationException)
                 {
-                    var response1 = new Response()
+                    var response = new Response()
                     {
                         StatusCode = Nancy.HttpStatusCode.NotAcceptable,
                         ReasonPhrase = Delegates.MileVioVersionInfo(),
@@ -119,13 +119,13 @@ namespace callaTix.Middleware
                         },
                         ContentType = "application/json"
                     };
-                    Serilog.Log.Error("Last call failed with AccessViolationException: {response}", response1);
-                    response1.Headers["Access-Control-Allow-Origin"] = origin;
-                    return response1;
+                    Serilog.Log.Error("Last call failed with AccessViolationException: {response}", response);
+                    response.Headers["Access-Control-Allow-Origin"] = origin;
+                    return response;
                 }
                 if (ex is SessionLockedByLocalUser)
                 {
-                    var response1 = new Response()
+                    var response = new Response()
                     {
                         StatusCode = Nancy.HttpStatusCode.Locked,
                         ReasonPhrase = Delegates.MileVioVersionInfo(),
@@ -147,13 +147,13 @@ namespace callaTix.Middleware
                         },
                         ContentType = "application/json"
                     };
-                    Serilog.Log.Error("Last call failed with SessionLockedByLocalUser: {response}", response1);
-                    response1.Headers["Access-Control-Allow-Origin"] = origin;
-                    return response1;
+                    Serilog.Log.Error("Last call failed with SessionLockedByLocalUser: {response}", response);
+                    response.Headers["Access-Control-Allow-Origin"] = origin;
+                    return response;
                 }
                 if (ex is RenviDexNotinstalledException)
                 {
-                    var response1 = new Response()
+                    var response = new Response()
                     {
                         StatusCode = Nancy.HttpStatusCode.PreconditionFailed,
                         ReasonPhrase = ((RenviDexNotinstalledException)ex).AskLater.ToString(),
@@ -173,13 +173,13 @@ namespace callaTix.Middleware
                         },
                         ContentType = "application/json"
                     };
-                    Serilog.Log.Error("Last call failed with RenviDexNotinstalledException: {response}", response1);
-                    response1.Headers["Access-Control-Allow-Origin"] = origin;
-                    return response1;
+                    Serilog.Log.Error("Last call failed with RenviDexNotinstalledException: {response}", response);
+                    response.Headers["Access-Control-Allow-Origin"] = origin;
+                    return response;
                 }
                 if (ex is InvalidRenviDexUser)
                 {
-                    var response1 = new Response()
+                    var response = new Response()
                     {
                         StatusCode = Nancy.HttpStatusCode.UpgradeRequired,
                         ReasonPhrase = Delegates.MileVioVersionInfo(),
@@ -200,12 +200,12 @@ namespace callaTix.Middleware
                         },
                         ContentType = "application/json"
                     };
-                    Serilog.Log.Error("Last call failed with InvalidRenviDexUser: {response}", response1);
-                    response1.Headers["Access-Control-Allow-Origin"] = origin;
-                    return response1;
+                    Serilog.Log.Error("Last call failed with InvalidRenviDexUser: {response}", response);
+                    response.Headers["Access-Control-Allow-Origin"] = origin;
+                    return response;
                 }
 
-                var response2 = new Response()
+                return new Response()
                 {
                     StatusCode = Nancy.HttpStatusCode.InternalServerError,
                     ReasonPhrase = Delegates.MileVioVersionInfo(),
@@ -227,8 +227,8 @@ namespace callaTix.Middleware
                     ContentType = "application/json",
                     Headers = { { "Access-Control-Allow-Origin", origin } }
                 };
-                return response2;
             });
+
         }
     }
 }
