@@ -235,7 +235,6 @@ namespace callaTix
             RemoveDLPDocument(document, localDocList);
             var key = LocalDocumentList.CreateDocumentKey(document.EnvId, document.DocNum, document.Version);
             _trackingList.TryRemove(key, out _);
-
       
         }
     }

@@ -186,7 +186,6 @@ namespace callaTix
                 if (!createdTime.ToString("yyyy-MM-dd HH:mm:ss").Equals(fileWriteTimeText))
                 {
                     if (fileWriteTime > serverModified)
-
                     {
                         changed = true;
                     }

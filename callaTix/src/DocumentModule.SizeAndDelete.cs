@@ -22,7 +22,6 @@ namespace callaTix
 
       LocalDocument doc = LocalDocList.GetDocument(((string)args.doc).Trim(), args.num, args.ver);
 
-
       if (doc == null)
       {
         Log.Error("Document is not in the local document list");

@@ -227,7 +227,6 @@ namespace callaTix
 
 
             if (resp.TryGetValue("newVer", out object newVer))
-
             {
                 if (int.TryParse(newVer.ToString(), out var newVerNum))
                 {

@@ -96,7 +96,6 @@ namespace callaTix.Helpers
         private static byte[] GetInitVector()
         {
             return Encoding.ASCII.GetBytes(initVector_one + initVector_two);
-
         }
     }
 }

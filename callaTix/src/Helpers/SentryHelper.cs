@@ -35,7 +35,6 @@ namespace callaTix.Helpers
                         foreach (string line in lines)
                         {
                             sEvent.Message = sEvent.Message + line + "\n";
-
                         }
                     }
                 }

@@ -228,7 +228,6 @@ namespace callaTix.Middleware
                     Headers = { { "Access-Control-Allow-Origin", origin } }
                 };
             });
-
         }
     }
 }
