@@ -34,15 +34,14 @@ namespace torbeRia
         {
             //ref: https://stackoverflow.com/questions/7894057/alwaystop-in-a-modal-form
 
-            Form _InvokeTopLevelForm = null;
-            _InvokeTopLevelForm = new Form {ShowInTaskbar = false, WindowState = FormWindowState.Minimized};
-            _InvokeTopLevelForm.Show();
+            var topLevelForm = new Form {ShowInTaskbar = false, WindowState = FormWindowState.Minimized};
+            topLevelForm.Show();
             // Setting and clearing TopMost brings the hidden owner to the front, so the dialog
             // opens above other windows without staying on top.
-            _InvokeTopLevelForm.TopMost = true;
-            _InvokeTopLevelForm.TopMost = false;
-            InvokeResult = InvokeDialog.ShowDialog(_InvokeTopLevelForm);
-            _InvokeTopLevelForm.Dispose();
+            topLevelForm.TopMost = true;
+            topLevelForm.TopMost = false;
+            InvokeResult = InvokeDialog.ShowDialog(topLevelForm);
+            topLevelForm.Dispose();
         }
     }
 }

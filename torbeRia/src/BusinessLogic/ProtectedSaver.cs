@@ -48,7 +48,7 @@ namespace torbeRia.BusinessLogic
         {
             using (var dbContext = mileVioStorageProvider.GetMileVioStorage())
             {
-                var refreshTokenEntity = dbContext.AuthenticatedUserInfo.Find("RefreshToken");
+                var refreshTokenEntity = dbContext.AuthenticatedUserInfo.Find(AuthenticatedUserInfo.REFRESH_TOKEN);
                 // Only non-blank values are decrypted. A missing row returns null, and a blank
                 // value is returned unchanged.
                 return !string.IsNullOrWhiteSpace(refreshTokenEntity?.Value)
@@ -90,7 +90,7 @@ namespace torbeRia.BusinessLogic
         {
             using (var dbContext = mileVioStorageProvider.GetMileVioStorage())
             {
-                var mileVioUserIdEntity = dbContext.AuthenticatedUserInfo.Find("CurrentUserId");
+                var mileVioUserIdEntity = dbContext.AuthenticatedUserInfo.Find(AuthenticatedUserInfo.CURRENT_USER);
                 if (string.IsNullOrWhiteSpace(mileVioUserIdEntity?.Value))
                 {
                     return;
@@ -108,12 +108,12 @@ namespace torbeRia.BusinessLogic
         {
             using (var dbContext = mileVioStorageProvider.GetMileVioStorage())
             {
-                var refreshTokenEntity = dbContext.AuthenticatedUserInfo.Find("RefreshToken");
+                var refreshTokenEntity = dbContext.AuthenticatedUserInfo.Find(AuthenticatedUserInfo.REFRESH_TOKEN);
                 if (refreshTokenEntity == null)
                 {
                     refreshTokenEntity = new Models.AuthenticatedUserInfo
                     {
-                        Key = "RefreshToken",
+                        Key = AuthenticatedUserInfo.REFRESH_TOKEN,
                     };
                     dbContext.AuthenticatedUserInfo.Add(refreshTokenEntity);
                 }
@@ -133,9 +133,7 @@ namespace torbeRia.BusinessLogic
             {
                 return null;
             }
-            var expirationDate = DateTime.Now;
-            expirationDate = expirationDate.AddSeconds(accessTokens.ExpiresIn);
-            return expirationDate.AddMinutes(EXPIRATION_DATE_CORRECTION);
+            return DateTime.Now.AddSeconds(accessTokens.ExpiresIn).AddMinutes(EXPIRATION_DATE_CORRECTION);
         }
 
         private void SaveUserInfoToStorage(NdUserInfo userInfo)
@@ -171,12 +169,12 @@ namespace torbeRia.BusinessLogic
         private static void SaveCurrentlyLoggedInUser(NdUserInfo loggedInUserInfo, IMileVioStorage mileVioStorage)
         {
             var currentlyLoggedInUserInfo =
-                mileVioStorage.AuthenticatedUserInfo.Find("CurrentUserId");
+                mileVioStorage.AuthenticatedUserInfo.Find(AuthenticatedUserInfo.CURRENT_USER);
 
             if (currentlyLoggedInUserInfo == null)
             {
                 currentlyLoggedInUserInfo =
-                    new Models.AuthenticatedUserInfo { Key = "CurrentUserId" };
+                    new Models.AuthenticatedUserInfo { Key = AuthenticatedUserInfo.CURRENT_USER };
                 mileVioStorage.AuthenticatedUserInfo.Add(currentlyLoggedInUserInfo);
             }
 
@@ -200,19 +198,18 @@ namespace torbeRia.BusinessLogic
             {
                 return null;
             }
-            var result = new NdUserInfo()
+            return new NdUserInfo()
             {
                 Id = mileVioUserInfo.Id,
                 DisplayName = mileVioUserInfo.Name,
                 Email = mileVioUserInfo.Email,
                 Organization = mileVioUserInfo.Organization,
             };
-            return result;
         }
 
         private static string GetCurrentlyLoggedInUserId(IMileVioStorage mileVioStorage)
         {
-            return mileVioStorage.AuthenticatedUserInfo.Find("CurrentUserId")?.Value;
+            return mileVioStorage.AuthenticatedUserInfo.Find(AuthenticatedUserInfo.CURRENT_USER)?.Value;
         }
 
         #endregion

@@ -107,12 +107,11 @@ namespace torbeRia.BusinessLogic
 
             foreach (SettingsPropertyValue propertyValue in propertyValues)
             {
-                // Despite its name, this is true only for a non-null, user-scoped value with no
-                // machine-wide value under the same path. A user copy therefore never shadows a
-                // machine setting.
-                bool userSettingExists = propertyValue.SerializedValue != null && !IsAppScoped(propertyValue.Property) && GetSettingFromRegistry(RegistryHive.LocalMachine, settingBaseRegistryPath, propertyValue.Name) == null;
+                // True only for a non-null, user-scoped value with no machine-wide value under the
+                // same path. A user copy therefore never shadows a machine setting.
+                bool isWritableUserSetting = propertyValue.SerializedValue != null && !IsAppScoped(propertyValue.Property) && GetSettingFromRegistry(RegistryHive.LocalMachine, settingBaseRegistryPath, propertyValue.Name) == null;
                 // Unchanged settings are skipped as well.
-                if (!propertyValue.IsDirty || !userSettingExists)
+                if (!propertyValue.IsDirty || !isWritableUserSetting)
                 {
                     continue;
                 }

@@ -11,16 +11,16 @@ namespace torbeRia.Views
     public class MessageForm : Form
     {
         private IContainer components;
-        private CheckBox checkBox1;
-        private PictureBox pictureBox1;
-        private Label label1;
-        private Button button1;
+        private CheckBox optionCheckBox;
+        private PictureBox iconPictureBox;
+        private Label messageLabel;
+        private Button okButton;
 
         /// <summary>
         /// Still readable after Close, since the control keeps its state until the form is
         /// disposed.
         /// </summary>
-        public bool ReturnCheckedValue => checkBox1.Checked;
+        public bool ReturnCheckedValue => optionCheckBox.Checked;
 
         public MessageForm(string errorMessage, string title, string checkBoxText, MessageBoxIcon messageBoxIconType)
         {
@@ -34,8 +34,8 @@ namespace torbeRia.Views
             // Must follow InitializeComponent, which sets Text to a fixed value that this
             // overrides.
             Text = title;
-            label1.Text = errorMessage;
-            checkBox1.Text = checkBoxText;
+            messageLabel.Text = errorMessage;
+            optionCheckBox.Text = checkBoxText;
 
             SetIcon(messageBoxIconType);
         }
@@ -46,27 +46,27 @@ namespace torbeRia.Views
             {
                 // None and any unlisted value both clear the image, leaving the icon area blank.
                 case MessageBoxIcon.None:
-                    pictureBox1.Image = null;
+                    iconPictureBox.Image = null;
                     break;
                 
                 case MessageBoxIcon.Hand:
-                    pictureBox1.Image = SystemIcons.Error.ToBitmap();
+                    iconPictureBox.Image = SystemIcons.Error.ToBitmap();
                     break;
                 
                 case MessageBoxIcon.Question:
-                    pictureBox1.Image = SystemIcons.Question.ToBitmap();
+                    iconPictureBox.Image = SystemIcons.Question.ToBitmap();
                     break;
                 
                 case MessageBoxIcon.Exclamation:
-                    pictureBox1.Image = SystemIcons.Warning.ToBitmap();
+                    iconPictureBox.Image = SystemIcons.Warning.ToBitmap();
                     break;
                
                 case MessageBoxIcon.Asterisk:
-                    pictureBox1.Image = SystemIcons.Information.ToBitmap();
+                    iconPictureBox.Image = SystemIcons.Information.ToBitmap();
                     break;
                 
                 default:
-                    pictureBox1.Image = null;
+                    iconPictureBox.Image = null;
                     break;
             }
         }
@@ -88,63 +88,63 @@ namespace torbeRia.Views
         private void InitializeComponent()
         {
             var resources = new ComponentResourceManager(typeof(MessageForm));
-            checkBox1 = new CheckBox();
-            pictureBox1 = new PictureBox();
-            label1 = new Label();
-            button1 = new Button();
-            ((ISupportInitialize) pictureBox1).BeginInit();
+            optionCheckBox = new CheckBox();
+            iconPictureBox = new PictureBox();
+            messageLabel = new Label();
+            okButton = new Button();
+            ((ISupportInitialize) iconPictureBox).BeginInit();
             SuspendLayout();
             // 
-            // checkBox1
+            // optionCheckBox
             // 
-            checkBox1.AutoSize = true;
-            checkBox1.Location = new Point(21, 85);
-            checkBox1.Name = ca.cr.bW();
-            checkBox1.Size = new Size(15, 14);
-            checkBox1.TabIndex = 0;
-            checkBox1.UseVisualStyleBackColor = true;
+            optionCheckBox.AutoSize = true;
+            optionCheckBox.Location = new Point(21, 85);
+            optionCheckBox.Name = ca.cr.bW();
+            optionCheckBox.Size = new Size(15, 14);
+            optionCheckBox.TabIndex = 0;
+            optionCheckBox.UseVisualStyleBackColor = true;
             // 
-            // pictureBox1
+            // iconPictureBox
             // 
-            pictureBox1.Location = new Point(21, 12);
-            pictureBox1.Name = ca.cr.bw();
-            pictureBox1.Size = new Size(50, 50);
-            pictureBox1.SizeMode = PictureBoxSizeMode.AutoSize;
-            pictureBox1.TabIndex = 1;
-            pictureBox1.TabStop = false;
+            iconPictureBox.Location = new Point(21, 12);
+            iconPictureBox.Name = ca.cr.bw();
+            iconPictureBox.Size = new Size(50, 50);
+            iconPictureBox.SizeMode = PictureBoxSizeMode.AutoSize;
+            iconPictureBox.TabIndex = 1;
+            iconPictureBox.TabStop = false;
             // 
-            // label1
+            // messageLabel
             // 
-            label1.AutoSize = true;
-            label1.Location = new Point(75, 23);
-            label1.Name = ca.cr.bX();
-            label1.Size = new Size(0, 13);
-            label1.TabIndex = 2;
+            messageLabel.AutoSize = true;
+            messageLabel.Location = new Point(75, 23);
+            messageLabel.Name = ca.cr.bX();
+            messageLabel.Size = new Size(0, 13);
+            messageLabel.TabIndex = 2;
             // 
-            // button1
+            // okButton
             // 
-            button1.Location = new Point(292, 55);
-            button1.Name = ca.cr.bx();
-            button1.Size = new Size(97, 33);
-            button1.TabIndex = 3;
-            button1.Text = ca.cr.bY();
-            button1.UseVisualStyleBackColor = true;
-            button1.Click += OnOkClick;
+            okButton.Location = new Point(292, 55);
+            okButton.Name = ca.cr.bx();
+            okButton.Size = new Size(97, 33);
+            okButton.TabIndex = 3;
+            okButton.Text = ca.cr.bY();
+            okButton.UseVisualStyleBackColor = true;
+            okButton.Click += OnOkClick;
             // 
             // MessageForm
             // 
             AutoScaleDimensions = new SizeF(6F, 13F);
             AutoScaleMode = AutoScaleMode.Font;
             ClientSize = new Size(416, 113);
-            Controls.Add(button1);
-            Controls.Add(label1);
-            Controls.Add(pictureBox1);
-            Controls.Add(checkBox1);
+            Controls.Add(okButton);
+            Controls.Add(messageLabel);
+            Controls.Add(iconPictureBox);
+            Controls.Add(optionCheckBox);
             Icon = (Icon) resources.GetObject(ca.cr.by());
             Name = ca.cr.bZ();
             Text = ca.cr.bZ();
             TopMost = true;
-            ((ISupportInitialize) pictureBox1).EndInit();
+            ((ISupportInitialize) iconPictureBox).EndInit();
             ResumeLayout(false);
             PerformLayout();
         }

@@ -125,7 +125,7 @@ namespace torbeRia.Models.ViewsModels
 				.SubscribeSafe(_ => this.ShowSettingsDialog(), exceptionLogger);
 
 			this.globalEvents.Of<AboutMessage>()
-				.SubscribeSafe(_ => this.ShowAboutDialog(), exceptionLogger); ;
+				.SubscribeSafe(_ => this.ShowAboutDialog(), exceptionLogger);
 
 			this.globalEvents.Of<ShowLoginMessage>()
 				.Subscribe(_ =>
@@ -133,7 +133,7 @@ namespace torbeRia.Models.ViewsModels
 					// The login runs on the Rx scheduler rather than the event thread, because
 					// LoginSync blocks until the dialog closes. Exceptions from it are not logged
 					// through exceptionLogger.
-					var showDialog = Observable.Start(() => this.LoginSync(true));
+					Observable.Start(() => this.LoginSync(true));
 				});
 
 			this.globalEvents.Of<LogoutMessage>()
@@ -149,7 +149,7 @@ namespace torbeRia.Models.ViewsModels
 
 			this.CloseDialogCommand = ReactiveCommand.Create(() =>
 			{
-				this.CloseAction.NullCheck(close => close()); ;
+				this.CloseAction.NullCheck(close => close());
 			});
 
 			// The locker starts signalled so waiters pass freely until a login begins.
@@ -198,19 +198,19 @@ namespace torbeRia.Models.ViewsModels
                     // When disabling, the level is lowered after its message for the same reason.
                     Delegates.LoggingLevel.MinimumLevel = Serilog.Events.LogEventLevel.Debug;
                     Serilog.Log.Debug("Support Logging enabled");
-                    using (Microsoft.Win32.RegistryKey SubKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\ZentaNor\\mileVio", true))
+                    using (Microsoft.Win32.RegistryKey subKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\ZentaNor\\mileVio", true))
                     {
-                        if (SubKey != null)
-                            SubKey.SetValue("SupportLogging", true, Microsoft.Win32.RegistryValueKind.DWord);
+                        if (subKey != null)
+                            subKey.SetValue("SupportLogging", true, Microsoft.Win32.RegistryValueKind.DWord);
                     }
                 }
                 else
                 {
                     Serilog.Log.Debug("Support Logging disabled");
-                    using (Microsoft.Win32.RegistryKey SubKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\ZentaNor\\mileVio", true))
+                    using (Microsoft.Win32.RegistryKey subKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\ZentaNor\\mileVio", true))
                     {
-                        if (SubKey != null)
-                            SubKey.SetValue("SupportLogging", false, Microsoft.Win32.RegistryValueKind.DWord);
+                        if (subKey != null)
+                            subKey.SetValue("SupportLogging", false, Microsoft.Win32.RegistryValueKind.DWord);
                     }
                     Delegates.LoggingLevel.MinimumLevel = Serilog.Events.LogEventLevel.Error;
                 }
@@ -247,7 +247,7 @@ namespace torbeRia.Models.ViewsModels
 			ProxyHelper.SetProxyForProcess(container.Get());
 			try
 			{
-				bool? result = default(bool?);
+				bool? result;
 
 				if (loginSettings.AuthorizationMethod == AuthorizationMethod.DefaultBrowser)
 				{
@@ -260,13 +260,13 @@ namespace torbeRia.Models.ViewsModels
 				}
 				else
 				{
-					LoginFormViewModel viewModel2 = container.Get().GetInstance<LoginFormViewModel>();
-					result = dialogFactory.ShowDialog<LoginForm>(viewModel2);
+					LoginFormViewModel viewModel = container.Get().GetInstance<LoginFormViewModel>();
+					result = dialogFactory.ShowDialog<LoginForm>(viewModel);
 				}
 
 				// A dialog returning null or false fails the login. A true result still fails if
 				// no user id was stored.
-				return (result.HasValue ? result.GetValueOrDefault() : false) && IsUserLoggedIn();
+				return result.GetValueOrDefault() && IsUserLoggedIn();
 			}
 			finally
 			{
@@ -318,20 +318,20 @@ namespace torbeRia.Models.ViewsModels
 					// Login runs on a pool task while the waiter keeps the calling thread serviced
 					// until the task completes, so a login window can open without deadlocking the
 					// caller.
-					var function = new Task<bool>(() =>
+					var loginTask = new Task<bool>(() =>
 					{
 						return Login(forceShowLoginDialog);
 					});
 
-					function.Start();
+					loginTask.Start();
 
-					waiter.ForOpenedWindowResult(() => function.IsCompleted);
+					waiter.ForOpenedWindowResult(() => loginTask.IsCompleted);
 
 					// If the waiter returns before the task finishes, the result counts as a
 					// failed login and is not awaited.
-					if (function.IsCompleted)
+					if (loginTask.IsCompleted)
 					{
-						result = (bool)function.Result;
+						result = loginTask.Result;
 					}
 					else
 					{
@@ -351,10 +351,10 @@ namespace torbeRia.Models.ViewsModels
 			{
 				try
 				{
-					var User = GetLoggedInUserId();
+					var userId = GetLoggedInUserId();
 					if (callaTix.Delegates.renviDexAvailable())
 					{
-                        if (!callaTix.Delegates.CheckLogin(User))
+                        if (!callaTix.Delegates.CheckLogin(userId))
                         {
                             Serilog.Log.Error("LoginSync, mileVio`s user is not equals to renviDex`s user.");
                             callaTix.Delegates.ShowInvalidRenviDexUserErrorMessage();

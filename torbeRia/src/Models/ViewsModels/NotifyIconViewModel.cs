@@ -61,7 +61,7 @@ namespace torbeRia.Models.ViewsModels
 			this.webBrowserHelper = webBrowserHelper;
 		}
 
-		// Initalize ContextMenuStrip
+		// Initialize ContextMenuStrip
 		private void BuildContextMenu(ContextMenuStrip menu)
 		{
 			menu.Name = "OptionsContextMenuId";
@@ -176,7 +176,7 @@ namespace torbeRia.Models.ViewsModels
 			this.trayIcon.MouseClick -= TrayIconMouseClick;
 			this.trayIcon.MouseDoubleClick -= TrayIconMouseDoubleClick;
 
-			((IDisposable)this.trayIcon).Dispose();
+			this.trayIcon.Dispose();
 			this.logoutSubscription?.Dispose();
 		}
 
@@ -194,7 +194,7 @@ namespace torbeRia.Models.ViewsModels
 
 		#endregion
 
-		#region Locigal Methods
+		#region Logical Methods
 
 		private void OnLogout()
 		{
