@@ -219,7 +219,7 @@ namespace ZentaNor.Login.BusinessLogic
 
             // The result and the client id are ignored here. The tokens are always read back from
             // storage, so on failure the previously stored values are returned.
-            ObtainNewAccessToken(hostSettings, clientContext, out string clientId);
+            ObtainNewAccessToken(hostSettings, clientContext, out _);
 
             return new ActualTokensInfo
             {
@@ -251,7 +251,7 @@ namespace ZentaNor.Login.BusinessLogic
             {
                 // The out parameter cannot be captured in a lambda, so it is copied into a local
                 // first.
-                string clientIdForFunciton = clientId;
+                string clientIdForFunction = clientId;
                 // The refresh runs under a per-client-id lock, and the stored tokens are read
                 // inside it, so a concurrent call for the same client sees the tokens the first
                 // one saved.
@@ -265,7 +265,7 @@ namespace ZentaNor.Login.BusinessLogic
                         }
 
                         string refreshToken = authenticationStorageAdapter.GetRefreshToken();
-                        OperationResult<NdRefreshTokenResponse> response = oAuth.ObtainTokensByRefreshToken(refreshToken, clientIdForFunciton, clientSecret);
+                        OperationResult<NdRefreshTokenResponse> response = oAuth.ObtainTokensByRefreshToken(refreshToken, clientIdForFunction, clientSecret);
 
                         if (response.IsSuccessful)
                         {
