@@ -106,12 +106,12 @@ namespace callaTix
                     {
                         //check that the version on the server was not modified since the local copy was taken.
                         var attributes = OptionNames.ToNames(OptionalAttributes.StatusAttributes | OptionalAttributes.Versions);
-                        var tempInfo = await Api.document.GetDocumentInfo($"{doc}|{num}", attributes);
-                        echo = tempInfo.Status.ContentServerSupported;
-                        var testV = tempInfo.Versions.Versions.SingleOrDefault(verNum => verNum.Number == ver);
-                        var listV = localDoc.Info.Versions.Versions.SingleOrDefault(verNum => verNum.Number == ver);
+                        var serverInfo = await Api.document.GetDocumentInfo($"{doc}|{num}", attributes);
+                        echo = serverInfo.Status.ContentServerSupported;
+                        var serverVersion = serverInfo.Versions.Versions.SingleOrDefault(verNum => verNum.Number == ver);
+                        var localVersion = localDoc.Info.Versions.Versions.SingleOrDefault(verNum => verNum.Number == ver);
 
-                        if (!(testV.Modified.Equals(listV.Modified)))
+                        if (!(serverVersion.Modified.Equals(localVersion.Modified)))
                         {
                             newver = true;
                             unexpectedNew = true;
